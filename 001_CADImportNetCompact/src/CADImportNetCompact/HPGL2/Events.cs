@@ -1,0 +1,9 @@
+using HPGL2;
+
+// ##########################################################
+namespace HPGL2
+    {
+    //****************** Events ********************************
+    // #######################
+    public delegate void RotateEventHandler(object Sender);
+    };

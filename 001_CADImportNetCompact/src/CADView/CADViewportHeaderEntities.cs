@@ -1,0 +1,14 @@
+using CADImport;
+
+namespace DWG
+{
+    class CADViewportEntHeader : CADEntity
+    {
+        public int flags;
+
+        public CADViewportEntHeader()
+        {
+        }
+
+    }
+}

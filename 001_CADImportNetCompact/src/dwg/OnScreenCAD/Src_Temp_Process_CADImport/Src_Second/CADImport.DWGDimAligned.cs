@@ -1,0 +1,21 @@
+using CADImport;
+
+namespace DWG
+{
+    /// <summary>
+    /// Класс, описывающий размер dwg-файла AcDbAlignedDimension
+    /// </summary>
+    public class DWGDimAligned : DWGDimension
+    {
+        internal override void ReadEntityData(DWGReader reader)
+        {
+            CADDimension d = (CADDimension)this.Entity;
+
+            base.ReadEntityData(reader);
+            d.LinDefPoint1 = reader.Read3D(reader.Pointer);
+            d.LinDefPoint2 = reader.Read3D(reader.Pointer);
+            d.DefPoint = reader.Read3D(reader.Pointer);
+            reader.ReadBD(reader.Pointer);   // Insert oblique angle,this is redundant with the setting of the DimText making object
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using System;
+using CADImport;
+
+namespace DWG
+{
+    /// <summary>
+    /// Класс, описывающий размер dwg-файла AcDbOrdinateDimension
+    /// </summary>
+    public class DWGDimOrdinate : DWGDimension
+    {
+        internal override void ReadEntityData(DWGReader reader)
+        {
+            CADDimension d = (CADDimension)this.Entity;
+
+            base.ReadEntityData(reader);
+            d.DefPoint = reader.Read3D(reader.Pointer);
+            d.LinDefPoint1 = reader.Read3D(reader.Pointer);
+            d.LinDefPoint2 = reader.Read3D(reader.Pointer);
+            d.Flags |= reader.ReadRC(reader.Pointer);
+        }
+    }
+}
