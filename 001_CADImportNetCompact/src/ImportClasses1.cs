@@ -259,7 +259,7 @@ namespace DXF
    CADTable t = (CADTable)this.ent;
 	t.Name = texts[2].ToUpper();
    ConvSection cs = (ConvSection)names.IndexOf(t.Name);
-   if((int)cs > (int)ConvSection.ST_BLOCK_RECORD) return;
+   if((int)cs > (int)ConvSection.BlockRecords) return;
    reader.conv.SetSection(cs, t);
   }
 

@@ -339,7 +339,7 @@ namespace CADImport {
 			return GetSection(aInd).Count;
 		}
 
-		public CADGroup GetSection(ConvSection Index) {
+		public CADTable GetSection(ConvSection Index) {
 			switch (Index) {
 				case ConvSection.Tables:  return tables;
 				case ConvSection.Blocks:  return blocks;

@@ -799,7 +799,7 @@ namespace CADImport
         {
             if (AText.italic)
             {
-                AText.obliqueAngle = 15d;
+                AText.obliqueAngle = 15f;
             }
         }	
 		public void Loaded(CADConverter AConverter)

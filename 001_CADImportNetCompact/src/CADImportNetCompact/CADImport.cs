@@ -93,7 +93,8 @@ namespace CADImport
                           FDiagonal,					// lines of positive slope (45 degrees) 
                           BDiagonal,					// lines of negative slope
                           Cross,						// cross-hatching where horizontal and vertical lines cross 
-                          DiagCross						// crossing lines (45 degrees) - diagonal cross-hatching
+                          DiagCross,					// crossing lines (45 degrees) - diagonal cross-hatching
+                          Normal						// parsed lines drawn as one polyline
                           };
     // ширина границы растра - в глобальных координатах или в долях экрана.
     public enum CADBorderType { Global, Ratio };

@@ -174,7 +174,7 @@ namespace CADImport
             if (AConverter.ViewPortCut)
             {
                 rCode = CADConst.IntersectRects(Box, AConverter.viewPortRect, AConverter.Params.matrix);
-                if ((rCode == -1) || ((rCode != 1) && ((AConverter.ImportMode != CADConverter.CADImportMode.impBlock) || (rCode != 0))))
+                if ((rCode == -1) || ((rCode != 1) && ((AConverter.ImportMode != ImportMode.Import) || (rCode != 0))))
                     result = false;
             }
             return result;

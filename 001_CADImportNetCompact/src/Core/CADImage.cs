@@ -8,7 +8,7 @@ using System.Drawing.Imaging;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using System.Diagnostics;
-using CADImport.DXF;
+using DXF;
 
 namespace CADImport
 {
@@ -1104,6 +1104,7 @@ namespace CADImport
 				gr.DrawPolygon(pen, pts);
 				return;
 			}
+			pts = new Point[] { p0, p1, p3, p2 };	// SOLID: the fourth corner comes before the third
 			if (IsDrawOnBitMap)
 				ObjectsSelection.CurrentSelection.selectionMatrix.Graph.FillPolygon(ObjectsSelection.CurrentSelection.selectionMatrix.Brush, pts);
 			gr.FillPolygon(new SolidBrush(pen.Color), pts);
@@ -2274,8 +2275,8 @@ namespace CADImport
 			i = 0;
 			for (j = 0; j < vList.Count; j++)
 			{
-				D.X = ((sgHElem)vList[j]).X;
-				D.Y = ((sgHElem)vList[j]).Y;
+				D.X = ((CAD2DPoint)vList[j]).X;
+				D.Y = ((CAD2DPoint)vList[j]).Y;
 				Pt = GetPoint(D);
 				pointFpoly[i] = new Point(Pt.X, Pt.Y);
 				i++;
@@ -2290,8 +2291,8 @@ namespace CADImport
 			i = 0;
 			for (j = 0; j < vList.Count; j++)
 			{
-				D.X = ((sgHElem)vList[j]).X;
-				D.Y = ((sgHElem)vList[j]).Y;
+				D.X = ((CAD2DPoint)vList[j]).X;
+				D.Y = ((CAD2DPoint)vList[j]).Y;
 				pointFpoly[i] = new Point((int)D.X, (int)D.Y);
 				i++;
 			}

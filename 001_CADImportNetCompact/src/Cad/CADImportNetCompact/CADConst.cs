@@ -705,16 +705,16 @@ namespace CADImport
         internal static int CompareDXFPointByXCoord(object Item1, object Item2)
         {
             int Result;
-            if (((FPoint)Item1).X > ((FPoint)Item2).X) Result = 1;
-            else if (((FPoint)Item1).X == ((FPoint)Item2).X) Result = 0;
+            if (((DPoint)Item1).X > ((DPoint)Item2).X) Result = 1;
+            else if (((DPoint)Item1).X == ((DPoint)Item2).X) Result = 0;
             else Result = -1;
             return Result;
         }
         internal static int CompareDXFPointByYCoord(object Item1, object Item2)
         {
             int Result;
-            if (((FPoint)Item1).Y > ((FPoint)Item2).Y) Result = 1;
-            else if (((FPoint)Item1).Y == ((FPoint)Item2).Y) Result = 0;
+            if (((DPoint)Item1).Y > ((DPoint)Item2).Y) Result = 1;
+            else if (((DPoint)Item1).Y == ((DPoint)Item2).Y) Result = 0;
             else Result = -1;
             return Result;
         }

@@ -1,0 +1,40 @@
+using System;
+using System.Drawing;
+using System.IO;
+using CADImport;
+
+namespace CADImportNetCompact.Tests
+{
+	// Paths of ../shared/samples and a drawing of an image onto a bitmap
+	static class Samples
+	{
+		public static string Path(string name)
+		{
+			string dir = AppDomain.CurrentDomain.BaseDirectory;
+			while (dir != null && !Directory.Exists(System.IO.Path.Combine(dir, "../shared/samples")))
+				dir = System.IO.Path.GetDirectoryName(dir);
+			return System.IO.Path.GetFullPath(System.IO.Path.Combine(dir, "../shared/samples", name));
+		}
+
+		public static Bitmap Draw(CADImage image, int width, int height)
+		{
+			Bitmap bmp = new Bitmap(width, height);
+			using (Graphics g = Graphics.FromImage(bmp))
+			{
+				g.Clear(Color.White);
+				image.Draw(g, new Rectangle(0, 0, width, height), new Rectangle(0, 0, width, height));
+			}
+			return bmp;
+		}
+
+		// a pixel that is not background within r pixels of (x, y)
+		public static bool InkNear(Bitmap bmp, Point p, int r)
+		{
+			for (int x = p.X - r; x <= p.X + r; x++)
+				for (int y = p.Y - r; y <= p.Y + r; y++)
+					if (x >= 0 && y >= 0 && x < bmp.Width && y < bmp.Height && bmp.GetPixel(x, y).ToArgb() != Color.White.ToArgb())
+						return true;
+			return false;
+		}
+	}
+}
