@@ -2,6 +2,10 @@ using System;
 using System.Drawing;
 using System.IO;
 using CADImport;
+using Xunit;
+
+// CADImage draws through static state: one test at a time
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace CADImportNetCompact.Tests
 {

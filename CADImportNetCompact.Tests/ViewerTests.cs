@@ -44,6 +44,10 @@ namespace CADImportNetCompact.Tests
 				Assert.Equal("С&лои", form.layersMenu.Text);
 				form.SetLanguage(Language.English);
 				Assert.Equal("&File", form.fileMenu.Text);
+
+				Assert.True(form.OpenFile(Samples.Path("dwg/sample_AC1015.dwg")));
+				Assert.IsType<DWG.DWGImage>(form.Image);
+				Assert.Equal(4, form.layoutsMenu.DropDownItems.Count);
 			}
 		}
 	}

@@ -107,7 +107,7 @@ namespace DWG
 			polyline.Pen.point.Z = reader.ReadBD(reader.Pointer);  	// Elevation
 			polyline.Pen.Extrusion = reader.ReadBE(reader.Pointer,Version);	// Extrusion
 
-			if (Version >= DWGVersion.R13)
+			if (Version >= DWGVersion.V2004)
 				SubEnts = (int) reader.ReadBL(reader.Pointer);		// Number of subentities
 		}
 	}
@@ -120,7 +120,7 @@ namespace DWG
 			((CADImport.CADPolyLine) Entity).Closed = 
 				(reader.ReadRC(reader.Pointer) & 1) != 0;
 
-			if (Version >= DWGVersion.R13)
+			if (Version >= DWGVersion.V2004)
 				SubEnts = (int) reader.ReadBL(reader.Pointer);
 		}
 	}

@@ -75,6 +75,8 @@ namespace CompactViewer
 			{
 				case ".dxf":
 					return new CADImage();
+				case ".dwg":
+					return new DWG.DWGImage();
 				case ".bmp":
 				case ".jpg":
 				case ".jpeg":

@@ -961,7 +961,7 @@ namespace CADImport
                           typeof(CADInsert),typeof(CADText),typeof(CADMText),typeof(CADAttdef),typeof(CADViewPort),typeof(CADTable),
                           typeof(CADBlock),typeof(CADVPort),typeof(CAD3dFace), typeof(CADPoint),
                           typeof(CADAttrib),typeof(CADSection),typeof(CADLayout),typeof(CADSeqend),
-                          typeof(CADSeqend),typeof(CADSeqend),typeof(CADSeqend),typeof(CADSeqend),
+                          typeof(CADSeqend),typeof(CADSeqend),typeof(CADSeqend),
                           typeof(CADStyle),typeof(CADDimensionStyle),typeof(CADSortEntsTable),
                           typeof(CADImageEnt),
                           typeof(CADImageDef),typeof(CADRegion),
@@ -974,7 +974,7 @@ namespace CADImport
                           typeof(DXF.DXFInsert),typeof(DXF.DXFText),typeof(DXF.DXFMText),typeof(DXF.DXFAttdef),typeof(DXF.DXFViewport),typeof(DXF.DXFTable),
                           typeof(DXF.DXFBlock),typeof(DXF.DXFVport),typeof(DXF.DXFFace), typeof(DXF.DXFLine),
                           typeof(DXF.DXFAttdef),typeof(DXF.DXFTable),typeof(DXF.DXFLayout),typeof(DXF.DXFSeqend),
-                          typeof(DXF.DXFSeqend),typeof(DXF.DXFSeqend),typeof(DXF.DXFSeqend),typeof(DXF.DXFSeqend),
+                          typeof(DXF.DXFSeqend),typeof(DXF.DXFSeqend),typeof(DXF.DXFSeqend),
                           typeof(DXF.DXFStyle),typeof(DXF.DXFDimStyle), typeof(DXF.DXFSortEntsTable),
                           typeof(DXF.DXFImageEnt),typeof(DXF.DXFImageDef),typeof(DXF.DXFACIS),typeof(DXF.DXFACIS),typeof(DXF.DXFACIS)};
     }

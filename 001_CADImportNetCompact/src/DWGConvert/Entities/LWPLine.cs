@@ -66,7 +66,7 @@ namespace DWG
 			// Vertices
 			for (int i = 0; i < numberOfPoints; i++) 
 			{
-				if (Version < DWGVersion.R14 || i == 0) 
+				if (Version < DWGVersion.V2000 || i == 0) 
 				{
 					v_10.X = reader.ReadRD(reader.Pointer);			// X
 					v_10.Y = reader.ReadRD(reader.Pointer);			// Y

@@ -44,8 +44,8 @@ namespace DWG
             {
                 pt = reader.Read3D(reader.Pointer); // non-spline vertex
                 leader.Controls.Add(pt);
-                leader.List.Add(new CADVertex());
-                ((CADVertex)leader.List[leader.List.Count - 1]).Point = pt;
+                leader.Vertexes.Add(new CADVertex());
+                ((CADVertex)leader.Vertexes[leader.Vertexes.Count - 1]).Point = pt;
             }
             reader.Read3D(reader.Pointer); // End point direction if spline
             leader.Pen.Extrusion = reader.Read3D(reader.Pointer); // extrusion
