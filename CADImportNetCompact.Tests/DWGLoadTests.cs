@@ -39,6 +39,8 @@ namespace CADImportNetCompact.Tests
 		[InlineData("2000_example.dwg", "2000_example.dxf", 0.1, true)]
 		[InlineData("sample_AC1015.dwg", "sample_AC1015_ascii.dxf", 8, true)]
 		[InlineData("sample_AC1014.dwg", "sample_AC1015_ascii.dxf", 8, true)]
+		[InlineData("sample_AC1018.dwg", "sample_AC1015_ascii.dxf", 8, true)]
+		[InlineData("2004_example.dwg", "2000_example.dxf", 0.1, true)]
 		// the DXF of the R13 and R14 drawings holds inserts for an ARC_DIMENSION and an ACAD_TABLE
 		[InlineData("r14_example.dwg", "r14_example.dxf", 0.0001, false)]
 		[InlineData("r13_example.dwg", "r14_example.dxf", 0.0001, false)]

@@ -73,12 +73,18 @@ namespace DWG
 				case "AC1015":
 					version = DWGVersion.V2000;
 					break;
+				case "AC1018":
+					version = DWGVersion.V2004;
+					break;
 				default:
 					if (id.StartsWith("AC10") || id.StartsWith("AC1."))
 						throw new NotSupportedException("DWG version " + id + " is not supported");
 					throw new InvalidDataException("Not a DWG file");
 				}
-			ReadSections();
+			if (version >= DWGVersion.V2004)
+				Read2004Sections();
+			else
+				ReadSections();
 			ReadObjects();
 			}
 
@@ -405,6 +411,8 @@ namespace DWG
 				ReadBS(pointer);
 			SkipHandle();						// current viewport entity header
 			SkipBits(r14 ? 10 : 9);				// DIMASO ... LIMCHECK, R13-R14: DIMSAV, BLIPMODE
+			if (version >= DWGVersion.V2004)
+				ReadBit(pointer);
 			SkipBits(r14 ? 8 : 6);				// USRTIMER ... WORLDVIEW, R13-R14: ATTREQ, ATTDIA
 			if (r14)
 				ReadBit(pointer);				// WIREFRAME
@@ -419,13 +427,16 @@ namespace DWG
 			converter.pointDisplayMode = ReadBS(pointer);
 			if (r14)
 				ReadBS(pointer);				// PICKSTYLE
+			if (version >= DWGVersion.V2004)
+				for (int i = 0; i < 3; i++)
+					ReadBL(pointer);
 			SkipBS(19);							// USERI1 ... TEXTQLTY
 			converter.lScale = ReadBD(pointer);
 			SkipBD(20);							// TEXTSIZE ... CELTSCALE
 			ReadText(pointer);					// MENU
-			for (int i = 0; i < 8; i++)
-				ReadBL(pointer);				// TDCREATE, TDUPDATE, TDINDWG, TDUSRTIMER
-			ReadBS(pointer);					// CECOLOR
+			for (int i = 0; i < (version >= DWGVersion.V2004 ? 11 : 8); i++)
+				ReadBL(pointer);				// TDCREATE, TDUPDATE, R2004: 3 unknown, TDINDWG, TDUSRTIMER
+			ReadColor();						// CECOLOR
 			for (int i = 0; i < 6; i++)
 				SkipHandle();					// HANDSEED, CLAYER, TEXTSTYLE, CELTYPE, DIMSTYLE, CMLSTYLE
 			if (!r14)
@@ -476,6 +487,13 @@ namespace DWG
 			{
 			int size = (int)ReadRL(offset * 8);
 			int end = pointer + size * 8;
+			if (version >= DWGVersion.V2004)
+				{
+				ReadBS(pointer);				// the highest class number
+				ReadRC(pointer);
+				ReadRC(pointer);
+				ReadBit(pointer);
+				}
 			while (pointer < end - 8)
 				{
 				int number = ReadBS(pointer);
@@ -485,6 +503,11 @@ namespace DWG
 				string name = ReadText(pointer);
 				ReadBit(pointer);				// was a zombie
 				ReadBS(pointer);				// item class id
+				if (version >= DWGVersion.V2004)
+					{
+					for (int i = 0; i < 5; i++)
+						ReadBL(pointer);		// number of objects, version, maintenance version, 2 unknown
+					}
 				classes[number] = new DWGClass(number, name);
 				}
 			}
@@ -512,6 +535,204 @@ namespace DWG
 					}
 				offset += length + 2;
 				}
+			}
+
+		/// <summary>
+		/// Colour: R2004 a colour index, an RGB value and a flag byte followed by
+		/// the colour's name and book name when the flag says so
+		/// </summary>
+		private void ReadColor()
+			{
+			ReadBS(pointer);
+			if (version < DWGVersion.V2004)
+				return;
+			ReadBL(pointer);
+			int flags = ReadRC(pointer);
+			if ((flags & 1) != 0)
+				ReadText(pointer);
+			if ((flags & 2) != 0)
+				ReadText(pointer);
+			}
+
+		/// <summary>
+		/// R2004: the file header encrypted at 0x80, the section page map and the section map,
+		/// then the header, classes, object map and objects sections from their compressed pages
+		/// </summary>
+		private void Read2004Sections()
+			{
+			byte[] header = new byte[0x6c];
+			int seed = 1;
+			for (int i = 0; i < header.Length; i++)
+				{
+				seed = seed * 0x343fd + 0x269ec3;
+				header[i] = (byte)(data[0x80 + i] ^ (seed >> 16));
+				}
+			// section page map: page number, size; a negative number is a gap of four more longs
+			byte[] pageMap = ReadSystemPage(BitConverter.ToInt32(header, 0x54) + 0x100);
+			Hashtable pages = new Hashtable();
+			int address = 0x100;
+			for (int pos = 0; pos + 8 <= pageMap.Length; pos += 8)
+				{
+				Section page = new Section();
+				page.SectionNumber = BitConverter.ToInt32(pageMap, pos);
+				page.SectionSize = BitConverter.ToInt32(pageMap, pos + 4);
+				page.SectionAddress = address;
+				address += page.SectionSize;
+				if (page.SectionNumber < 0)
+					pos += 16;
+				else
+					pages[page.SectionNumber] = page;
+				}
+			// section map: the sections by name with their pages
+			byte[] sectionMap = ReadSystemPage(((Section)pages[BitConverter.ToInt32(header, 0x5c)]).SectionAddress);
+			Hashtable sections = new Hashtable();
+			int count = BitConverter.ToInt32(sectionMap, 0);
+			int p = 20;
+			for (int i = 0; i < count; i++)
+				{
+				Section section = new Section();
+				section.SectionSize = (int)BitConverter.ToInt64(sectionMap, p);
+				int pageCount = BitConverter.ToInt32(sectionMap, p + 8);
+				section.UnpackSize = BitConverter.ToInt32(sectionMap, p + 12);
+				section.Extra = BitConverter.ToInt32(sectionMap, p + 20);	// 2 - compressed
+				section.SectionNumber = BitConverter.ToInt32(sectionMap, p + 24);
+				section.Name = Encoding.ASCII.GetString(sectionMap, p + 32, 64);
+				section.Name = section.Name.Substring(0, section.Name.IndexOf('\0'));
+				p += 96;
+				for (int j = 0; j < pageCount; j++, p += 16)
+					{
+					Section page = new Section();
+					page.SectionNumber = BitConverter.ToInt32(sectionMap, p);
+					page.PackSize = BitConverter.ToInt32(sectionMap, p + 4);
+					page.SectionAddress = (int)BitConverter.ToInt64(sectionMap, p + 8);
+					section.subsections.Add(page);
+					}
+				sections[section.Name] = section;
+				}
+			byte[] file = data;
+			data = ReadSection(file, pages, (Section)sections["AcDb:Header"]);
+			ReadHeader(16 + 4);
+			data = ReadSection(file, pages, (Section)sections["AcDb:Classes"]);
+			ReadClasses(16);
+			data = ReadSection(file, pages, (Section)sections["AcDb:Handles"]);
+			ReadObjectMap(0, data.Length);
+			data = ReadSection(file, pages, (Section)sections["AcDb:AcDbObjects"]);
+			}
+
+		// a system page: type, decompressed size, compressed size, compression type, checksum, data
+		private byte[] ReadSystemPage(int address)
+			{
+			byte[] result = new byte[BitConverter.ToInt32(data, address + 4)];
+			Decompress(data, address + 20, BitConverter.ToInt32(data, address + 8), result, 0);
+			return result;
+			}
+
+		// the pages of a data section; each page has a 32-byte header masked with 0x4164536b ^ its address
+		private byte[] ReadSection(byte[] file, Hashtable pages, Section section)
+			{
+			byte[] result = new byte[Math.Max(section.SectionSize, section.subsections.Count * section.UnpackSize)];
+			foreach (Section page in section.subsections)
+				{
+				int address = ((Section)pages[page.SectionNumber]).SectionAddress;
+				int mask = 0x4164536b ^ address;
+				int dataSize = BitConverter.ToInt32(file, address + 8) ^ mask;
+				if (section.Extra == 2)
+					Decompress(file, address + 32, dataSize, result, page.SectionAddress);
+				else
+					Array.Copy(file, address + 32, result, page.SectionAddress, dataSize);
+				}
+			return result;
+			}
+
+		/// <summary>
+		/// R2004 compression (LZ77): literal runs and copies from what is already decompressed
+		/// </summary>
+		private static void Decompress(byte[] src, int pos, int length, byte[] dst, int dstPos)
+			{
+			int end = pos + length;
+			int literal = LiteralLength(src, ref pos, out int opcode);
+			Array.Copy(src, pos, dst, dstPos, literal);
+			pos += literal;
+			dstPos += literal;
+			while (pos < end)
+				{
+				if (opcode == 0)
+					opcode = src[pos++];
+				int count, offset;
+				if (opcode == 0x11)
+					break;
+				if (opcode >= 0x40)
+					{
+					count = (opcode >> 4) - 1;
+					offset = (src[pos++] << 2) | ((opcode & 0x0c) >> 2);
+					literal = opcode & 3;
+					}
+				else if (opcode >= 0x21)
+					{
+					count = opcode - 0x1e;
+					offset = TwoByteOffset(src, ref pos, out literal);
+					}
+				else if (opcode == 0x20)
+					{
+					count = LongLength(src, ref pos) + 0x21;
+					offset = TwoByteOffset(src, ref pos, out literal);
+					}
+				else if (opcode >= 0x12)
+					{
+					count = (opcode & 0x0f) + 2;
+					offset = TwoByteOffset(src, ref pos, out literal) + 0x3fff;
+					}
+				else if (opcode == 0x10)
+					{
+					count = LongLength(src, ref pos) + 9;
+					offset = TwoByteOffset(src, ref pos, out literal) + 0x3fff;
+					}
+				else
+					throw new InvalidDataException("DWG: bad compressed data");
+				if (literal == 0)
+					literal = LiteralLength(src, ref pos, out opcode);
+				else
+					opcode = 0;
+				for (int i = 0; i < count; i++, dstPos++)
+					dst[dstPos] = dst[dstPos - offset - 1];
+				Array.Copy(src, pos, dst, dstPos, literal);
+				pos += literal;
+				dstPos += literal;
+				}
+			}
+
+		private static int LiteralLength(byte[] src, ref int pos, out int opcode)
+			{
+			int b = src[pos++];
+			opcode = 0;
+			if (b >= 0x01 && b <= 0x0f)
+				return b + 3;
+			if (b == 0)
+				{
+				int total = 0x0f;
+				while ((b = src[pos++]) == 0)
+					total += 0xff;
+				return total + b + 3;
+				}
+			opcode = b;
+			return 0;
+			}
+
+		private static int LongLength(byte[] src, ref int pos)
+			{
+			int total = 0;
+			int b;
+			while ((b = src[pos++]) == 0)
+				total += 0xff;
+			return total + b;
+			}
+
+		private static int TwoByteOffset(byte[] src, ref int pos, out int literal)
+			{
+			int first = src[pos++];
+			int second = src[pos++];
+			literal = first & 3;
+			return (first >> 2) | (second << 6);
 			}
 
 		#endregion
@@ -608,6 +829,8 @@ namespace DWG
 				if (version < DWGVersion.V2000)
 					ReadRL(pointer);
 				ReadBL(pointer);				// reactors
+				if (version >= DWGVersion.V2004)
+					ReadBit(pointer);			// no extension dictionary
 				}
 			obj.ReadData(this);
 			objects[handle] = obj;

@@ -75,6 +75,8 @@ namespace DWG
 
 			bool nextOwn = reader.ReadBit(reader.Pointer) == 0;
 			color = reader.ReadBS(reader.Pointer);
+			if ((Version >= DWGVersion.V2004) && ((color & 0x2000) != 0))
+				reader.ReadBL(reader.Pointer);//transparency
 			if ((Version >= DWGVersion.V2004) && ((color & 0xc000) == 0x8000))
 				reader.ReadBL(reader.Pointer);//RGB color
 			if (color != 256)

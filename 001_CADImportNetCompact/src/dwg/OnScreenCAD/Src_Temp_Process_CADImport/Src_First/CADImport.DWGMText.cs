@@ -56,7 +56,14 @@ namespace DWG
                 text.RectHeight = (float)reader.ReadBD(reader.Pointer);
                 reader.ReadBit(reader.Pointer);//Is annotative
                 if (Version >= DWGVersion.R14)
-                    reader.ReadBB(reader.Pointer); // Column type,n/a to Version 13
+                    if ((reader.ReadBL(reader.Pointer) & 1) != 0) // Background fill flags
+                    {
+                        reader.ReadBD(reader.Pointer); // Background scale
+                        reader.ReadBS(reader.Pointer); // Background color
+                        reader.ReadBL(reader.Pointer);
+                        reader.ReadRC(reader.Pointer);
+                        reader.ReadBL(reader.Pointer); // Background transparency
+                    }
             }
         }
 
