@@ -41,6 +41,9 @@ namespace CADImportNetCompact.Tests
 		[InlineData("sample_AC1014.dwg", "sample_AC1015_ascii.dxf", 8, true)]
 		[InlineData("sample_AC1018.dwg", "sample_AC1015_ascii.dxf", 8, true)]
 		[InlineData("2004_example.dwg", "2000_example.dxf", 0.1, true)]
+		[InlineData("r11_entities-2d.dwg", "r11_entities-2d.dxf", 0.0001, true)]
+		[InlineData("r11_entities-3d.dwg", "r11_entities-3d.dxf", 0.0001, true)]
+		[InlineData("r10_entities.dwg", "r10_entities.dxf", 0.0001, true)]
 		// the DXF of the R13 and R14 drawings holds inserts for an ARC_DIMENSION and an ACAD_TABLE
 		[InlineData("r14_example.dwg", "r14_example.dxf", 0.0001, false)]
 		[InlineData("r13_example.dwg", "r14_example.dxf", 0.0001, false)]

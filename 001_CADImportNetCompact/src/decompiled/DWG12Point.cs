@@ -11,7 +11,7 @@ namespace DWG
 		{
 			CADPoint aPoint	= (CADPoint)Entity;
 
-			aPoint.Point	= ReadPoint((Flag & 0x04) != 0);
+			aPoint.Point	= ReadPoint((Flag & 0x04) == 0);
 			if ((Opts & 0x1) != 0)
 			{
 				aPoint.Extrusion = ReadPoint(true);

@@ -197,7 +197,8 @@ namespace DWG
 				fStream.Position	= p;
 				rec.Flag			= (byte)fStream.ReadByte();
 				rec.Name			= ReadName(32);
-				rec.Used			= ReadUShort(fStream);
+				if (!OldVersion())
+					rec.Used		= ReadUShort(fStream);
 				rec.values[0]		= ReadDouble();
 				rec.values[1]		= ReadDouble();
 				rec.values[2]		= ReadDouble();
@@ -330,7 +331,8 @@ namespace DWG
 		// Read entities between start and end
 		private void ReadEntities(int aStart, int anEnd)
 		{
-			while (aStart < anEnd)
+			int end = anEnd;
+			while (aStart < end)
 			{
 				DWG12Object		aEntity;
 				CADEntity		owner;
@@ -346,6 +348,15 @@ namespace DWG
 				rec.Length				= ReadUShort(fStream);
 				rec.Layer				= ReadUShort(fStream);
 				rec.Opts				= ReadUShort(fStream);
+
+				// JUMP: the entities go on at the address; with its high bit set, in the extra entities after the blocks
+				if (rec.Kind == 0x12)
+				{
+					int address			= rec.Layer | (rec.Opts << 16);
+					aStart				= address < 0 ? header.BlockEnd + (address & 0x7fffffff) : address;
+					end					= address < 0 ? int.MaxValue : anEnd;
+					continue;
+				}
 
 				aEntity					= (DWG12Object)(NewObject(rec.Kind));
 				if (aEntity != null)

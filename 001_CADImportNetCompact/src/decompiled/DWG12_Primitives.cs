@@ -401,7 +401,7 @@ namespace DWG
 
 			Reader.FindBlock(aDim);
 			
-			ReadPoint(Reader.Version == DWGVersion.ACR12);	//Point after block
+			ReadPoint(Reader.Version >= DWGVersion.ACR12);	//Point after block
 			ReadPoint(false);
 			if ((Opts & 0x1) != 0)
 			{

@@ -6,14 +6,14 @@ using System.Text;
 namespace DWG
 	{
 	/// <summary>
-	/// Reads a DWG file (R13, R14, R2000) into the converter: the file header with
+	/// Reads a DWG file (R13 to R2004) into the converter: the file header with
 	/// its section locators, the header variables, the classes, the object map and
-	/// then every object through the DWG object classes.
+	/// then every object through the DWG object classes. R9 to R12 files go to DWG12Reader.
 	/// </summary>
 	public class DWGReader
 		{
 		internal CADImport.CADConverter converter;
-		internal FileStream fStream;
+		internal MemoryStream fStream;
 		// handle -> offset of the object in the file
 		internal Hashtable mapObjects = new Hashtable();
 		// handle -> object read
@@ -39,6 +39,7 @@ namespace DWG
 		public DWGVersion Version
 			{
 			get { return version; }
+			internal set { version = value; }
 			}
 
 		/// <summary>
@@ -52,7 +53,7 @@ namespace DWG
 
 		public void ReadFile(string path)
 			{
-			fStream = new FileStream(path, FileMode.Open, FileAccess.Read);
+			fStream = new MemoryStream(File.ReadAllBytes(path));
 			ReadStream(fStream);
 			}
 
@@ -64,6 +65,13 @@ namespace DWG
 			string id = Encoding.ASCII.GetString(data, 0, Math.Min(6, data.Length));
 			switch (id)
 				{
+				case "AC1004":
+				case "AC1006":
+				case "AC1009":
+					// the R9-R12 readers compare with ACR12 (R10 and later are past it) and AC1002 (R11 and later)
+					version = id == "AC1004" ? DWGVersion.ACR10 : id == "AC1006" ? DWGVersion.ACR13 : DWGVersion.ACR14;
+					new DWG12Reader(converter, new MemoryStream(data), version);
+					return;
 				case "AC1012":
 					version = DWGVersion.ACR13;
 					break;
@@ -86,6 +94,24 @@ namespace DWG
 			else
 				ReadSections();
 			ReadObjects();
+			}
+
+		/// <summary>
+		/// 32-bit little-endian integer from a stream
+		/// </summary>
+		internal int ReadStreamRL(Stream stream)
+			{
+			byte[] bytes = new byte[4];
+			stream.Read(bytes, 0, 4);
+			return BitConverter.ToInt32(bytes, 0);
+			}
+
+		/// <summary>
+		/// Loading was stopped through the converter
+		/// </summary>
+		internal bool Stopped()
+			{
+			return converter.stopped;
 			}
 
 		#region Bit reading
