@@ -77,6 +77,11 @@ namespace CompactViewer
 					return new CADImage();
 				case ".dwg":
 					return new DWG.DWGImage();
+				case ".plt":
+				case ".hpg":
+				case ".hpgl":
+				case ".hp":
+					return new HPGL2.HPGLImage();
 				case ".bmp":
 				case ".jpg":
 				case ".jpeg":

@@ -2479,8 +2479,7 @@ namespace CADImport
                 if (IsDrawOnBitMap)
 					ObjectsSelection.CurrentSelection.selectionMatrix.Graph.FillRectangle(ObjectsSelection.CurrentSelection.selectionMatrix.Brush,
 						new Rectangle((int)(-iRect.Width / 2), (int)(-iRect.Height / 2), (int)(iRect.Width), (int)(iRect.Height)));
-                gr.DrawImage(bitmap.picture, 0, 0, new Rectangle((int)(-iRect.Width / 2), (int)(-iRect.Height / 2), (int)(iRect.Width), (int)(iRect.Height)),
-					GraphicsUnit.Pixel);
+                gr.DrawImage(bitmap.picture, new Rectangle((int)(-iRect.Width / 2), (int)(-iRect.Height / 2), (int)(iRect.Width), (int)(iRect.Height)));
                 
             }
 			else
@@ -2488,8 +2487,8 @@ namespace CADImport
 				if (IsDrawOnBitMap)
 					ObjectsSelection.CurrentSelection.selectionMatrix.Graph.FillRectangle(ObjectsSelection.CurrentSelection.selectionMatrix.Brush,
 						new Rectangle((int)iRect.left, (int)iRect.top, (int)(iRect.Width), (int)(iRect.Height)));
-                gr.DrawImage(bitmap.picture, 0, 0,
-					new Rectangle((int)iRect.left, (int)iRect.top, (int)(iRect.Width), (int)(iRect.Height)), GraphicsUnit.Pixel);
+                gr.DrawImage(bitmap.picture,
+					new Rectangle((int)iRect.left, (int)iRect.top, (int)(iRect.Width), (int)(iRect.Height)));
 			}
 		}
 		private void AddSelectionMatrix(object val)
