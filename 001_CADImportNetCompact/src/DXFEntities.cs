@@ -351,20 +351,20 @@ namespace DXF
 
 		private void ReadGrad(DXFReader reader, CADHatch H)
 		{
-			int value = reader.IntValue << 8;
+			int value = reader.IntValue;
 
 			Color org = Color.FromArgb(value);
 			int r = org.R;
 			int g = org.G;
 			int b = org.B;
-			Color nc = Color.FromArgb(b, g, r);
+			Color nc = Color.FromArgb(r, g, b);
 
 			if (H.gradientColor != Color.Empty)
 				H.gradientColor = nc;
 			else
 			{
 				H.Color = nc;
-				H.gradientColor = Color.Empty;
+				H.gradientColor = nc;
 			}
 		}
 

@@ -2314,6 +2314,19 @@ namespace CADImport
         }
 		private void DrawGradient(System.Drawing.Color color1, System.Drawing.Color color2, System.Drawing.Region vMainRGN)
 		{
+			if (pointFpoly == null || pointFpoly.Length < 3)
+				return;
+			using (GraphicsPath path = new GraphicsPath())
+			{
+				path.AddPolygon(pointFpoly);
+				RectangleF bounds = path.GetBounds();
+				if (bounds.Width < 1 || bounds.Height < 1)
+					return;
+				if (IsDrawOnBitMap)
+					ObjectsSelection.CurrentSelection.selectionMatrix.Graph.FillPath(ObjectsSelection.CurrentSelection.selectionMatrix.Brush, path);
+				using (LinearGradientBrush gradient = new LinearGradientBrush(bounds, color1, color2, LinearGradientMode.Horizontal))
+					gr.FillPath(gradient, path);
+			}
 		}
 		//---------------------------------------------------------------------
 		private bool SameColor(System.Drawing.Color first, System.Drawing.Color second)

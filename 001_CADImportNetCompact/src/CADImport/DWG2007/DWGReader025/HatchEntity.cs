@@ -248,7 +248,7 @@ namespace DWG
         {
             int rgb = (reader.ReadRC(reader.Pointer) << 16) + (reader.ReadRC(reader.Pointer) << 8) + reader.ReadRC(reader.Pointer); // RGB
             reader.Pointer += 22;
-            return System.Drawing.Color.FromArgb(255 + rgb);
+            return System.Drawing.Color.FromArgb(255, System.Drawing.Color.FromArgb(rgb));
         }
         // -----------------------------
         /// <summary>
@@ -275,6 +275,7 @@ namespace DWG
             p.AssignEntity(hatch);
             hatch = null;
             Entity = p;
+            reader.Converter.OnCreate(p);
         }
         // -----------------------------
     }

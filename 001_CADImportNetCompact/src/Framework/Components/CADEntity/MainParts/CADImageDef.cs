@@ -32,6 +32,8 @@ namespace CADImport
                     fileName = fileName.Remove(0, end + 1);
                     end = fileName.IndexOf("\\");
                 }
+                if (!File.Exists(fileName))	// beside the drawing
+                    fileName = Path.Combine(CADImage.currentDir.TrimEnd('\\'), fileName);
             }
             if (File.Exists(fileName))
                 picture = new Bitmap(fileName);
