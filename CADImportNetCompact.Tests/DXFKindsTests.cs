@@ -119,17 +119,19 @@ namespace CADImportNetCompact.Tests
 			Assert.Empty(image.Converter.Entities);
 		}
 
-		// an IMAGE whose picture lies beside the drawing, named by a Windows path, and a gradient HATCH
+		// an IMAGE whose picture lies beside the drawing, named by a Windows path, a gradient HATCH and a 2 x 2 mesh
 		const string imageAndGradient = "0\nSECTION\n2\nENTITIES\n" +
 			"0\nIMAGE\n5\n10\n8\n0\n10\n0\n20\n0\n30\n0\n11\n1\n21\n0\n31\n0\n12\n0\n22\n1\n32\n0\n13\n4\n23\n4\n340\n20\n" +
 			"0\nHATCH\n5\n11\n8\n0\n10\n0\n20\n0\n30\n0\n2\nSOLID\n70\n1\n91\n1\n92\n1\n93\n4\n" +
 			"72\n1\n10\n10\n20\n0\n11\n20\n21\n0\n72\n1\n10\n20\n20\n0\n11\n20\n21\n10\n" +
 			"72\n1\n10\n20\n20\n10\n11\n10\n21\n10\n72\n1\n10\n10\n20\n10\n11\n10\n21\n0\n97\n0\n" +
 			"450\n1\n421\n16711680\n421\n255\n470\nLINEAR\n" +
+			"0\nPOLYLINE\n5\n12\n8\n0\n66\n1\n70\n16\n71\n2\n72\n2\n0\nVERTEX\n8\n0\n10\n30\n20\n0\n70\n64\n" +
+			"0\nVERTEX\n8\n0\n10\n30\n20\n10\n70\n64\n0\nVERTEX\n8\n0\n10\n40\n20\n0\n70\n64\n0\nVERTEX\n8\n0\n10\n40\n20\n10\n70\n64\n0\nSEQEND\n" +
 			"0\nENDSEC\n0\nSECTION\n2\nOBJECTS\n0\nIMAGEDEF\n5\n20\n1\nC:\\pictures\\pic.png\n0\nENDSEC\n0\nEOF\n";
 
 		[Fact]
-		public void ImagesBesideTheDrawingAndGradientHatchesDraw()
+		public void ImagesGradientHatchesAndMeshesDraw()
 		{
 			string dir = Path.Combine(Path.GetTempPath(), "cadimport-test");
 			Directory.CreateDirectory(dir);
@@ -152,6 +154,9 @@ namespace CADImportNetCompact.Tests
 			Color right = bmp.GetPixel(image.GetPoint(new DPoint(19.5, 5, 0)).X, image.GetPoint(new DPoint(19.5, 5, 0)).Y);
 			Assert.True(left.R > 200 && left.B < 50, left.ToString());
 			Assert.True(right.B > 200 && right.R < 50, right.ToString());
+			CADPolyLine mesh = (CADPolyLine)ByHandle(image, 0x12);
+			Assert.True(mesh.IsPolygonMesh);
+			Assert.True(Samples.InkNear(bmp, image.GetPoint(new DPoint(35, 10, 0)), 1));
 		}
 	}
 }
