@@ -266,6 +266,7 @@ namespace CADImport
 				if (!useDefaultSHXFont) return false;
 				Assembly assem = Assembly.GetExecutingAssembly();
 				stream = assem.GetManifestResourceStream(assem.GetName().Name + ".txt.shx");
+				if (stream == null) return false;	// no font of its own ships
 			} else {
 				stream = File.OpenRead(name);
 			}
@@ -1382,8 +1383,8 @@ namespace CADImport
 			Find(ASHXStyles.FontNames, Font, ref FontIndex);
 			if (FontIndex < 0) {
 				for (m=0; m < ASHXStyles.SearchPath.Count; m++) {
-					if (File.Exists((string)ASHXStyles.SearchPath[m] + Font.ToUpper())) {
-						SearchPathFile = (string)ASHXStyles.SearchPath[m] + Font.ToUpper();
+					SearchPathFile = SHXFontList.FontFile((string)ASHXStyles.SearchPath[m], Font);
+					if (SearchPathFile != "") {
 						break;
 					}
 				}
@@ -1637,8 +1638,8 @@ namespace CADImport
 			if (FontIndex < 0)
 			{
 				for (m=0; m < ASHXStyles.SearchPath.Count; m++) {
-					if (File.Exists((string)ASHXStyles.SearchPath[m] + Font.ToUpper())) {
-						SearchPathFile = (string)ASHXStyles.SearchPath[m] + Font.ToUpper();
+					SearchPathFile = SHXFontList.FontFile((string)ASHXStyles.SearchPath[m], Font);
+					if (SearchPathFile != "") {
 						break;
 					}
 				}

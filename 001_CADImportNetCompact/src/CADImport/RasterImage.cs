@@ -36,7 +36,12 @@ namespace RasterImage
 
             if (rasterImage != null)
             {
-                e.DrawImage(rasterImage, Rect, new Rectangle(visRec.X, visRec.Y, rasterImage.Size.Width, rasterImage.Size.Height), GraphicsUnit.Pixel);
+                // turned by Angle about the centre of Rect
+                System.Drawing.Drawing2D.GraphicsState state = e.Save();
+                e.TranslateTransform(DCenter.X, DCenter.Y);
+                e.RotateTransform(-Angle);
+                e.DrawImage(rasterImage, DRect, new Rectangle(visRec.X, visRec.Y, rasterImage.Size.Width, rasterImage.Size.Height), GraphicsUnit.Pixel);
+                e.Restore(state);
             }
 
             float size = (Rect.Right - Rect.Left) / 25;

@@ -1552,6 +1552,8 @@ namespace CADImport
 		{
 			this.curDrawRect = visRect;
 			gr = e;
+			if (isShowBackground && !isImageDraw)
+				gr.FillRectangle(new SolidBrush(backgroundColor), visRect);
 			if (GetMatrixMode != ObjectsSelection.SelectionEntityMode.Disabled) ;
 			ObjectsSelection.CurrentSelection.selectionMatrix.Clear();
 			DRect r = new DRect(Rect.X, Rect.Y, Rect.Right, Rect.Bottom);
@@ -1798,7 +1800,7 @@ namespace CADImport
 		/// <returns></returns>
 		public virtual DPoint GetRealImagePoint(DPoint P)
 		{
-			return rots.PtXMat(converter.viewTwistMatrix.PtXMat(P));
+			return currentLayout.rotMatrix.PtXMat(converter.viewTwistMatrix.PtXMat(P));
 		}
 		private void ExpR(ref DRect R, double X, double Y, double Z, CADMatrix AMatrix)
 		{

@@ -89,7 +89,7 @@ namespace CADImport
             searchPath  = new ArrayList();// дерево поиска
 
             // цикл первоначального обхода путей поиска
-            string str = aSearchPath.ToUpper();// строка путей поиска
+            string str = aSearchPath;// строка путей поиска
     		string dir = "";
 
             int c = str.IndexOf(";");
@@ -100,8 +100,8 @@ namespace CADImport
                 if( Directory.Exists(dir) )
                     {
                     int index = dir.Length-1;
-                    if (dir[index]!='\\') 
-                        dir = dir + '\\';
+                    if (dir[index] != Path.DirectorySeparatorChar)
+                        dir = dir + Path.DirectorySeparatorChar;
                     
                     searchPath.Add(dir);
                     }
@@ -122,8 +122,8 @@ namespace CADImport
 
                 // если все в норме, то добавляем в список поиска
                 i = dir.Length-1;
-                if (dir[i] != '\\')
-                    dir = dir + '\\';
+                if (dir[i] != Path.DirectorySeparatorChar)
+                    dir = dir + Path.DirectorySeparatorChar;
 
                 searchPath.Add(dir);
                 }
@@ -137,15 +137,29 @@ namespace CADImport
             i = 0;
             while( i < searchPath.Count)
                 {
-                if( File.Exists((string)searchPath[i] + defaultFont) )
+                string path = FontFile((string)searchPath[i], defaultFont);
+                if( path != "" )
                     {
-                    defaultFontPath = (string)searchPath[i] + defaultFont;
+                    defaultFontPath = path;
                     break;
                     }
 
                 i++;
                 }
             }
+
+		/// <summary>
+		/// Путь к файлу шрифта в папке при любом регистре букв имени или "", если файла нет
+		/// </summary>
+		internal static string FontFile(string aDir, string aName)
+			{
+			if (File.Exists(aDir + aName))
+				return aDir + aName;
+			foreach (string file in Directory.GetFiles(aDir))
+				if (string.Compare(Path.GetFileName(file), aName, true) == 0)
+					return file;
+			return "";
+			}
 
 		/// <summary>
 		/// Добавить стиль
@@ -188,10 +202,10 @@ namespace CADImport
             while( i < searchPath.Count)
                 {
                 // путь к шрифту
-                string path = (string)searchPath[i] + str.ToUpper();
+                string path = FontFile((string)searchPath[i], str);
 
                 // проверяем наличие файла по указанному пути
-                st.fontExists = File.Exists(path);
+                st.fontExists = path != "";
                 if( st.fontExists )
                     {
                     // если файл найден, сохраняем его путь для шрифта
@@ -250,10 +264,10 @@ namespace CADImport
                 while( i < searchPath.Count)
                     {
                     // путь к шрифту
-                    string path = (string)searchPath[i] + str.ToUpper();
+                    string path = FontFile((string)searchPath[i], str);
 
                     // проверяем наличие файла по указанному пути
-                    st.fontExists = File.Exists(path);
+                    st.fontExists = path != "";
                     if (st.fontExists)
                         {
                         // если файл найден, сохраняем его путь для шрифта
