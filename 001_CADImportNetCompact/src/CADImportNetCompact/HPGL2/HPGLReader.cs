@@ -57,7 +57,6 @@ namespace HPGL2
 		private int pen;
 		private HPPen[] pens = new HPPen[HPGLconst.hpMaxPens];
 		private CADLineType lineType;
-		private double lineTypeLength;
 		private ArrayList stroke = new ArrayList();
 		private FlatPoly flat;
 		private FlatHatch flatHatch;
@@ -923,11 +922,11 @@ namespace HPGL2
 				return;
 			}
 			double diagonal = Math.Sqrt(CADConst.Sqr(p2.X - p1.X) + CADConst.Sqr(p2.Y - p1.Y));
-			lineTypeLength = p.Length > 1 ? (p.Length > 2 && p[2] == 1 ? p[1] * 40 : p[1] / 100 * diagonal) : 0.04 * diagonal;
+			double length = p.Length > 1 ? (p.Length > 2 && p[2] == 1 ? p[1] * 40 : p[1] / 100 * diagonal) : 0.04 * diagonal;
 			double[] pattern = patterns[Math.Abs((int)p[0]) - 1];
 			lineType = new CADLineType();
 			for (int i = 0; i < pattern.Length; i++)
-				lineType.Lines.Ticks.Add((i % 2 == 0 ? 1 : -1) * pattern[i] / 100 * lineTypeLength);
+				lineType.Lines.Ticks.Add((i % 2 == 0 ? 1 : -1) * pattern[i] / 100 * length);
 		}
 
 		/// <summary>
@@ -1014,7 +1013,7 @@ namespace HPGL2
 			}
 			if (c == '%')
 			{
-				double? n = Number();
+				Number();
 				if (pos < plotEnd)
 					pos++;
 				return;
