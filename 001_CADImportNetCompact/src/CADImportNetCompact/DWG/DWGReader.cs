@@ -138,7 +138,6 @@ namespace DWG
 
 		public byte ReadRC(int pos)
 			{
-			pointer = pos;
 			int shift = pos & 7;
 			int index = pos >> 3;
 			pointer = pos + 8;
@@ -824,7 +823,7 @@ namespace DWG
 		private void ReadObject(int handle, int offset)
 			{
 			pointer = offset * 8;
-			int size = ReadMS();
+			ReadMS();							// size
 			int type = ReadBS(pointer);
 			if (type >= 500)
 				{
@@ -837,8 +836,7 @@ namespace DWG
 				return;
 			if (version >= DWGVersion.V2000)
 				ReadRL(pointer);				// size in bits
-			byte code = 0;
-			ReadHandle(pointer, ref code, 0);
+			SkipHandle();
 			for (int eed = ReadBS(pointer); eed != 0; eed = ReadBS(pointer))
 				{
 				SkipHandle();
@@ -928,8 +926,7 @@ namespace DWG
 		private void LoadGroup(CADImport.CADGroup group)
 			{
 			for (int i = 0; i < group.Count; i++)
-				if (!(group.Entities[i] is CADImport.CADVertex) && !(group.Entities[i] is CADImport.CADAttrib))
-					Load(group.Entities[i]);
+				Load(group.Entities[i]);
 			}
 
 		/// <summary>

@@ -311,7 +311,7 @@ namespace HPGL2
 					for (int i = 0; i + 1 < p.Length; i += 2)
 					{
 						DPoint corner = command[1] == 'A' ? ToPlotter(p[i], p[i + 1]) : Shift(point, p[i], p[i + 1]);
-						Shape(command[0] == 'R', point, new DPoint(corner.X, point.Y, 0), corner, new DPoint(point.X, corner.Y, 0), point);
+						Shape(command[0] == 'R', new ArrayList(new DPoint[] { point, new DPoint(corner.X, point.Y, 0), corner, new DPoint(point.X, corner.Y, 0), point }));
 					}
 					break;
 				case "EW":
@@ -340,8 +340,7 @@ namespace HPGL2
 					break;
 				case "SP":
 					p = Numbers();
-					Flush();
-					pen = p.Length > 0 ? (int)p[0] % HPGLconst.hpMaxPens : 0;
+					SelectPen(p.Length > 0 ? (int)p[0] : 0);
 					break;
 				case "PC":
 					p = Numbers();
@@ -675,10 +674,9 @@ namespace HPGL2
 			}
 		}
 
-		// EA, ER, RA, RR: the outline or the fill of a closed shape; the pen stays where it is
-		private void Shape(bool fill, params DPoint[] points)
+		// EA, ER, RA, RR, EW, WG: the outline or the fill of a closed shape; the pen stays where it is
+		private void Shape(bool fill, ArrayList ring)
 		{
-			ArrayList ring = new ArrayList(points);
 			if (fill)
 				Fill(new ArrayList(new object[] { ring }));
 			else
@@ -696,10 +694,7 @@ namespace HPGL2
 			ring.Add(first);
 			ring.AddRange(ArcPoints(first, centre, sweep, chord));
 			ring.Add(centre);
-			if (fill)
-				Fill(new ArrayList(new object[] { ring }));
-			else
-				Outline(ring);
+			Shape(fill, ring);
 		}
 
 		// PM0 starts a polygon at the pen point, PM1 closes a ring, PM2 ends the polygon
