@@ -63,6 +63,55 @@ namespace CADImportNetCompact.Tests
 			Assert.Equal(dxfImage.LayersCount, dwgImage.LayersCount);
 		}
 
+		static List<T> All<T>(CADEntityCollection entities) where T : CADEntity
+		{
+			List<T> result = new List<T>();
+			for (int i = 0; i < entities.Count; i++)
+				if (entities[i] is T)
+					result.Add((T)entities[i]);
+			return result;
+		}
+
+		// text styles, header variables, leaders and the model-space views of the paper-space viewports
+		[Theory]
+		// an R14 leader keeps the DIMASZ of its ISO-25 style; the DXF reader gives it the header's
+		[InlineData("sample_AC1014.dwg", "sample_AC1015_ascii.dxf", 2.5)]
+		[InlineData("sample_AC1015.dwg", "sample_AC1015_ascii.dxf", 0.18)]
+		[InlineData("sample_AC1018.dwg", "sample_AC1015_ascii.dxf", 0.18)]
+		[InlineData("2000_entities-2d.dwg", "2000_entities-2d.dxf", 0)]
+		public void GivesTheStylesHeaderAndViewportsOfTheDXF(string dwg, string dxf, double arrow)
+		{
+			CADConverter a = LoadDWG(dwg).Converter;
+			CADImage dxfImage = new CADImage();
+			dxfImage.LoadFromFile(Samples.Path("dxf/" + dxf));
+			CADConverter b = dxfImage.Converter;
+
+			List<CADStyle> styles = All<CADStyle>(a.GetSection(ConvSection.Styles).Entities), expected = All<CADStyle>(b.GetSection(ConvSection.Styles).Entities);
+			Assert.Equal(expected.Count, styles.Count);
+			for (int i = 0; i < styles.Count; i++)
+			{
+				Assert.Equal(expected[i].Name, styles[i].Name, true);	// R14 keeps names in capitals
+				Assert.Equal(expected[i].PrimaryFont, styles[i].PrimaryFont);
+				Assert.Equal(expected[i].FontName, styles[i].FontName);
+				Assert.Equal(expected[i].WidthFactor, styles[i].WidthFactor);
+			}
+			Assert.Equal(b.LScale, a.LScale);
+			Assert.Equal(b.PointDisplayMode, a.PointDisplayMode);
+			foreach (CADLeader leader in All<CADLeader>(a.Entities))
+				Assert.Equal(arrow, leader.ArrowSize, 6);
+
+			List<CADViewPort> viewports = All<CADViewPort>(a.Entities), expectedViewports = All<CADViewPort>(b.Entities);
+			viewports.Sort((x, y) => x.MSpaceHeight.CompareTo(y.MSpaceHeight));
+			expectedViewports.Sort((x, y) => x.MSpaceHeight.CompareTo(y.MSpaceHeight));
+			Assert.Equal(expectedViewports.Count, viewports.Count);
+			for (int i = 0; i < viewports.Count; i++)
+			{
+				Assert.Equal(expectedViewports[i].MSpaceHeight, viewports[i].MSpaceHeight, 4);
+				Assert.Equal(expectedViewports[i].MSpaceCenter.X, viewports[i].MSpaceCenter.X, 4);
+				Assert.Equal(expectedViewports[i].MSpaceCenter.Y, viewports[i].MSpaceCenter.Y, 4);
+			}
+		}
+
 		[Fact]
 		public void RefusesLaterVersionsAndOtherFiles()
 		{

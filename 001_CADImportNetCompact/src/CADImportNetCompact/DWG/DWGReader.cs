@@ -434,8 +434,9 @@ namespace DWG
 			ReadBL(pointer);
 			if (r14)
 				ReadBS(pointer);
-			SkipHandle();						// current viewport entity header
-			SkipBits(r14 ? 10 : 9);				// DIMASO ... LIMCHECK, R13-R14: DIMSAV, BLIPMODE
+			if (version < DWGVersion.V2004)
+				SkipHandle();					// current viewport entity header
+			SkipBits(r14 ? 11 : 9);				// DIMASO ... LIMCHECK, R13-R14: DIMSAV, BLIPMODE
 			if (version >= DWGVersion.V2004)
 				ReadBit(pointer);
 			SkipBits(r14 ? 8 : 6);				// USRTIMER ... WORLDVIEW, R13-R14: ATTREQ, ATTDIA
@@ -817,8 +818,8 @@ namespace DWG
 			}
 
 		/// <summary>
-		/// Reads the object at the offset: size, type, handle, extended data; non-entities also
-		/// their size (R13-R14) and reactor count; then the object's own data
+		/// Reads the object at the offset: size, type, handle, extended data (to the object's ReadEED);
+		/// non-entities and text styles also their size (R13-R14) and reactor count; then the object's own data
 		/// </summary>
 		private void ReadObject(int handle, int offset)
 			{
@@ -834,21 +835,24 @@ namespace DWG
 			TypeClasses(type, out dwgClass, out cadClass);
 			if (dwgClass == null)
 				return;
-			if (version >= DWGVersion.V2000)
-				ReadRL(pointer);				// size in bits
-			SkipHandle();
-			for (int eed = ReadBS(pointer); eed != 0; eed = ReadBS(pointer))
-				{
-				SkipHandle();
-				pointer += eed * 8;
-				}
 			DWGObject obj = (DWGObject)Activator.CreateInstance(dwgClass);
 			obj.Version = version;
 			obj.Handle = handle;
 			obj.Entity = (CADImport.CADEntity)Activator.CreateInstance(cadClass);
 			obj.Entity.Handle = handle;
 			converter.OnCreate(obj.Entity);
-			if (!(obj is DWGEntity))
+			if (version >= DWGVersion.V2000)
+				ReadRL(pointer);				// size in bits
+			SkipHandle();
+			for (int eed = ReadBS(pointer); eed != 0; eed = ReadBS(pointer))
+				{
+				SkipHandle();
+				int end = pointer + eed * 8;
+				if (obj is DWGEntity)
+					((DWGEntity)obj).ReadEED(this, end);
+				pointer = end;
+				}
+			if (!(obj is DWGEntity) || obj is DWGStyle)
 				{
 				if (version < DWGVersion.V2000)
 					ReadRL(pointer);

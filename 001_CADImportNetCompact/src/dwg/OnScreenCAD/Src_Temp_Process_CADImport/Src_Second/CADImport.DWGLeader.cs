@@ -52,7 +52,7 @@ namespace DWG
             dir = reader.Read3D(reader.Pointer); // nominal direction
             leader.Insert.Angle = (float)(180 / Math.PI * Math.Atan2(dir.Y, dir.X));
             reader.Read3D(reader.Pointer); // Def Pt
-            if (Version > DWGVersion.R12)
+            if (Version >= DWGVersion.R12)
                 reader.Read3D(reader.Pointer); // Offset of text from last point
             if (Version < DWGVersion.R13)
             {
