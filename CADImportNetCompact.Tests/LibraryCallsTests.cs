@@ -191,9 +191,9 @@ namespace CADImportNetCompact.Tests
 			image.AddScaledDXF(other, "other", new DPoint(20, 0, 0), new DPoint(2, 2, 2), 0);
 			Assert.True(image.Extents.right > 30);
 			Bitmap bmp = Samples.Draw(image, 400, 300);
-			// the circle of the other drawing, centre 3,1 and radius 1, scaled by 2 at 20,0
+			// the circle of the other drawing, centre 3,1 and radius 1, scaled by 2 at 20,0 (its text at the centre)
 			Assert.True(Samples.InkNear(bmp, image.GetPoint(new DPoint(28, 2, 0)), 2));
-			Assert.False(Samples.InkNear(bmp, image.GetPoint(new DPoint(26, 2, 0)), 2));
+			Assert.False(Samples.InkNear(bmp, image.GetPoint(new DPoint(26, 3, 0)), 2));
 			CADImage turned = Load(Samples.Path("dxf/2000_entities-2d.dxf"));
 			turned.AddScaledDXFEx(other, "other", new DPoint(0, -20, 0), new DPoint(1, 1, 1), 90);
 			bmp = Samples.Draw(turned, 300, 400);
@@ -225,24 +225,28 @@ namespace CADImportNetCompact.Tests
 		[Fact]
 		public void SHXFontsFromTheSearchPaths()
 		{
-			CADText text = (CADText)LineAndText().Converter.Entities[1];
-			Assert.True(text.Box.right < text.Box.left);	// no font: no outline
+			// no font on the search paths: the built-in txt.shx, whose I is a stroke 4/21 of the height from the left
+			CADImage image = LineAndText();
+			CADText text = (CADText)image.Converter.Entities[1];
+			Assert.Equal(8, text.Box.top, 6);
+			Bitmap bmp = Samples.Draw(image, 300, 300);
+			Assert.True(Samples.InkNear(bmp, image.GetPoint(new DPoint(8 / 7.0, 5, 0)), 1));
+			image.TextVisible = false;
+			Assert.False(Samples.InkNear(Samples.Draw(image, 300, 300), image.GetPoint(new DPoint(8 / 7.0, 5, 0)), 1));
 			string dir = Path.GetDirectoryName(TempFile("txt.shx"));
 			WriteFont(TempFile("txt.shx"));
 			string paths = CADConst.SHXSearchPaths;
 			CADConst.SHXSearchPaths = dir;
 			try
 			{
-				CADImage image = LineAndText();
+				image = LineAndText();
 				text = (CADText)image.Converter.Entities[1];
 				Assert.Equal(0, text.Box.left, 6);
 				Assert.Equal(4, text.Box.right, 6);
 				Assert.Equal(8, text.Box.top, 6);
-				Bitmap bmp = Samples.Draw(image, 300, 300);
+				bmp = Samples.Draw(image, 300, 300);
 				Assert.True(Samples.InkNear(bmp, image.GetPoint(new DPoint(2, 5, 0)), 1));
 				Assert.False(Samples.InkNear(bmp, image.GetPoint(new DPoint(1, 5, 0)), 1));
-				image.TextVisible = false;
-				Assert.False(Samples.InkNear(Samples.Draw(image, 300, 300), image.GetPoint(new DPoint(2, 5, 0)), 1));
 			}
 			finally
 			{

@@ -266,7 +266,6 @@ namespace CADImport
 				if (!useDefaultSHXFont) return false;
 				Assembly assem = Assembly.GetExecutingAssembly();
 				stream = assem.GetManifestResourceStream(assem.GetName().Name + ".txt.shx");
-				if (stream == null) return false;	// no font of its own ships
 			} else {
 				stream = File.OpenRead(name);
 			}
