@@ -49,10 +49,11 @@ namespace CADImportNetCompact.Tests
 
 			int w = 400, h = (int)(400 * image.AbsHeight / image.AbsWidth);
 			Bitmap bmp = Samples.Draw(image, w, h);
-			// the circle's rightmost point, the line's start and the solid's middle
+			// the circle's rightmost point, the line's start and a point of the solid (corners 1-2-4-3)
+			// outside the bow-tie that its corners make in the file's order
 			Assert.True(Samples.InkNear(bmp, image.GetPoint(new DPoint(4, 1, 2)), 2));
 			Assert.True(Samples.InkNear(bmp, image.GetPoint(new DPoint(2.5, 3.5, 4.5)), 2));
-			Assert.True(Samples.InkNear(bmp, image.GetPoint(new DPoint(7.5, 2.5, 2)), 1));
+			Assert.True(Samples.InkNear(bmp, image.GetPoint(new DPoint(7.8, 2.5, 2)), 1));
 			Assert.False(Samples.InkNear(bmp, image.GetPoint(new DPoint(2, 7, 0)), 3));
 		}
 	}

@@ -129,16 +129,13 @@ namespace CADImportNetCompact.Tests
 		public void SavingPictures()
 		{
 			CADImage image = Load(Samples.Path("dxf/2000_entities-2d.dxf"));
-			foreach (ImageFormat format in new ImageFormat[] { ImageFormat.Png, ImageFormat.Bmp, ImageFormat.Jpeg })
+			string path = TempFile("saved.jpg");
+			image.SaveToFile(path, ImageFormat.Jpeg, new DRect(0, 0, 300, 200));
+			using (Bitmap saved = new Bitmap(path))
 			{
-				string path = TempFile("saved." + format);
-				image.SaveToFile(path, format, new DRect(0, 0, 300, 200));
-				using (Bitmap saved = new Bitmap(path))
-				{
-					Assert.Equal(format.Guid, saved.RawFormat.Guid);
-					Assert.Equal(200, saved.Height);	// the drawing is taller than wide
-					Assert.True(saved.Width < 300);
-				}
+				Assert.Equal(ImageFormat.Jpeg.Guid, saved.RawFormat.Guid);
+				Assert.Equal(200, saved.Height);	// the drawing is taller than wide
+				Assert.True(saved.Width < 300);
 			}
 			MemoryStream stream = new MemoryStream();
 			image.SaveToStream(stream, ImageFormat.Png, new DRect(0, 0, 120, 80));

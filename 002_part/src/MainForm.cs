@@ -122,8 +122,13 @@ namespace CompactViewer
 			{
 				dialog.Filter = strings.GetString("Filter", Culture);
 				if (dialog.ShowDialog(this) == DialogResult.OK && !OpenFile(dialog.FileName))
-					MessageBox.Show(this, strings.GetString("CannotOpen", Culture) + ": " + dialog.FileName, Text);
+					CannotOpen(dialog.FileName);
 			}
+		}
+
+		internal void CannotOpen(string path)
+		{
+			MessageBox.Show(this, strings.GetString("CannotOpen", Culture) + ": " + path, Text);
 		}
 
 		public void ZoomIn()

@@ -13,8 +13,8 @@ namespace CompactViewer
 		{
 			Application.EnableVisualStyles();
 			MainForm form = new MainForm();
-			if (args.Length > 0)
-				form.OpenFile(args[0]);
+			if (args.Length > 0 && !form.OpenFile(args[0]))
+				form.CannotOpen(args[0]);
 			Application.Run(form);
 		}
 	}

@@ -1,129 +1,182 @@
-using System;
-
 namespace CADImport
 {
-	/// <summary>
-	/// Отображаемый объект: слой, видимость, пространство (модель/лист), масштаб типа линии
-	/// </summary>
-	public class CADPlotEntity : CADObjectEntity
-	{
-		internal CADLayer layer;
-		internal bool visibility = true;
-		internal int paperSpace;
-		internal float lineTypeScale = 1;
+    using System;
 
-		public override CADLayer Layer
-		{
-			get { return layer; }
-			set { layer = value; }
-		}
+    /// <summary>
+    /// Отображаемый объект: слой, видимость, пространство (модель/лист), масштаб типа линии
+    /// </summary>
+    public class CADPlotEntity : CADObjectEntity
+    {
+        internal CADLayer layer;
+        internal bool visibility = true;
+        internal int paperSpace;
+        internal float lineTypeScale = 1;
 
-		public override bool Visibility
-		{
-			get { return visibility; }
-			set { visibility = value; }
-		}
+        public override CADLayer Layer
+        {
+            get
+            {
+                return this.layer;
+            }
+            set
+            {
+                this.layer = value;
+            }
+        }
 
-		internal override int PaperSpace
-		{
-			get { return paperSpace; }
-			set { paperSpace = value; }
-		}
+        public override bool Visibility
+        {
+            get
+            {
+                return this.visibility;
+            }
+            set
+            {
+                this.visibility = value;
+            }
+        }
 
-		public virtual bool Visible
-		{
-			get { return visibility; }
-			set { visibility = value; }
-		}
+        internal override int PaperSpace
+        {
+            get
+            {
+                return this.paperSpace;
+            }
+            set
+            {
+                this.paperSpace = value;
+            }
+        }
 
-		public float LineTypeScale
-		{
-			get { return lineTypeScale; }
-			set { lineTypeScale = value; }
-		}
+        public virtual bool Visible
+        {
+            get
+            {
+                return this.visibility;
+            }
+            set
+            {
+                this.visibility = value;
+            }
+        }
 
-		internal override void AssignEntity(CADEntity Source)
-		{
-			base.AssignEntity(Source);
-			if (Source is CADObjectEntity)
-				converter = ((CADObjectEntity)Source).Converter;
-			layer = Source.Layer;
-			visibility = Source.Visibility;
-			paperSpace = Source.PaperSpace;
-			if (Source is CADPlotEntity)
-				lineTypeScale = ((CADPlotEntity)Source).lineTypeScale;
-		}
+        public float LineTypeScale
+        {
+            get
+            {
+                return this.lineTypeScale;
+            }
+            set
+            {
+                this.lineTypeScale = value;
+            }
+        }
 
-		internal virtual void AssignEntity(CADPlotEntity Source)
-		{
-			AssignEntity((CADEntity)Source);
-		}
-	}
+        internal override void AssignEntity(CADEntity Source)
+        {
+            base.AssignEntity(Source);
+            if (Source is CADObjectEntity)
+            {
+                this.converter = ((CADObjectEntity) Source).Converter;
+            }
+            this.layer = Source.Layer;
+            this.visibility = Source.Visibility;
+            this.paperSpace = Source.PaperSpace;
+            if (Source is CADPlotEntity)
+            {
+                this.lineTypeScale = ((CADPlotEntity) Source).lineTypeScale;
+            }
+        }
 
-	/// <summary>
-	/// Группа объектов (блок, полилиния, таблица, раздел): список подчиненных объектов и их рамка
-	/// </summary>
-	public class CADGroup : CADPlotEntity
-	{
-		internal CADEntityCollection entities = new CADEntityCollection();
-		internal DRect box = CADConst.BadRect();
-		// порядок видовых экранов листа: первый (с наименьшим Handle) - сам лист
-		internal int viewPortOrdIndex = -1;
-		internal CADViewPort viewPortWithMinIndex;
+        internal virtual void AssignEntity(CADPlotEntity Source)
+        {
+            this.AssignEntity((CADEntity) Source);
+        }
+    }
 
-		public override DRect Box
-		{
-			get { return box; }
-		}
+    /// <summary>
+    /// Группа объектов (блок, полилиния, таблица, раздел): список подчиненных объектов и их рамка
+    /// </summary>
+    public class CADGroup : CADPlotEntity
+    {
+        internal CADEntityCollection entities = new CADEntityCollection();
+        internal DRect box = CADConst.BadRect();
+        // порядок видовых экранов листа: первый (с наименьшим Handle) - сам лист
+        internal int viewPortOrdIndex = -1;
+        internal CADViewPort viewPortWithMinIndex;
 
-		public override int Count
-		{
-			get { return entities.Count; }
-		}
+        public override DRect Box
+        {
+            get
+            {
+                return this.box;
+            }
+        }
 
-		public override CADEntityCollection Entities
-		{
-			get { return entities; }
-		}
+        public override int Count
+        {
+            get
+            {
+                return this.entities.Count;
+            }
+        }
 
-		public override bool AddEntity(CADEntity E)
-		{
-			entities.Add(E);
-			return true;
-		}
+        public override CADEntityCollection Entities
+        {
+            get
+            {
+                return this.entities;
+            }
+        }
 
-		/// <summary>
-		/// Передает подчиненные объекты в процедуру Proc
-		/// </summary>
-		public virtual void Iterate(CADConverter AConverter, CADEntityProc Proc)
-		{
-			for (int i = 0; i < entities.Count; i++)
-				entities[i].Invoke(AConverter, Proc);
-		}
+        public override bool AddEntity(CADEntity E)
+        {
+            this.entities.Add(E);
+            return true;
+        }
 
-		/// <summary>
-		/// Рамка группы - объединение рамок видимых подчиненных объектов
-		/// </summary>
-		public override void Loaded(CADConverter AConverter)
-		{
-			converter = AConverter;
-			box = CADConst.BadRect();
-			for (int i = 0; i < entities.Count; i++)
-				if (entities[i].Visibility)
-					CADConst.UnionDRect(ref box, entities[i].Box);
-		}
-	}
+        /// <summary>
+        /// Передает подчиненные объекты в процедуру Proc
+        /// </summary>
+        public virtual void Iterate(CADConverter AConverter, CADEntityProc Proc)
+        {
+            for (int i = 0; i < this.entities.Count; i++)
+            {
+                this.entities[i].Invoke(AConverter, Proc);
+            }
+        }
 
-	/// <summary>
-	/// Раздел файла (TABLES, BLOCKS, ENTITIES): объекты текущего пространства
-	/// </summary>
-	public class CADSection : CADTable
-	{
-		public override void Iterate(CADConverter AConverter, CADEntityProc Proc)
-		{
-			for (int i = 0; i < entities.Count; i++)
-				if (entities[i].PaperSpace == AConverter.PaperSpace)
-					entities[i].Invoke(AConverter, Proc);
-		}
-	}
+        /// <summary>
+        /// Рамка группы - объединение рамок видимых подчиненных объектов
+        /// </summary>
+        public override void Loaded(CADConverter AConverter)
+        {
+            this.converter = AConverter;
+            this.box = CADConst.BadRect();
+            for (int i = 0; i < this.entities.Count; i++)
+            {
+                if (this.entities[i].Visibility)
+                {
+                    CADConst.UnionDRect(ref this.box, this.entities[i].Box);
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Раздел файла (TABLES, BLOCKS, ENTITIES): объекты текущего пространства
+    /// </summary>
+    public class CADSection : CADTable
+    {
+        public override void Iterate(CADConverter AConverter, CADEntityProc Proc)
+        {
+            for (int i = 0; i < this.entities.Count; i++)
+            {
+                if (this.entities[i].PaperSpace == AConverter.PaperSpace)
+                {
+                    this.entities[i].Invoke(AConverter, Proc);
+                }
+            }
+        }
+    }
 }

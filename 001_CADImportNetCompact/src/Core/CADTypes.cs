@@ -302,11 +302,6 @@ namespace CADImport
 		{
 			BaseClear();
 		}
-
-		public void RemoveAt(int index)
-		{
-			BaseRemoveAt(index);
-		}
 	}
 
 	/// <summary>
@@ -317,7 +312,6 @@ namespace CADImport
 		public CADLayout this[int index]
 		{
 			get { return (CADLayout)List[index]; }
-			set { List[index] = value; }
 		}
 
 		public int Add(CADLayout L)

@@ -676,7 +676,8 @@ namespace DWG
 		private static void Decompress(byte[] src, int pos, int length, byte[] dst, int dstPos)
 			{
 			int end = pos + length;
-			int literal = LiteralLength(src, ref pos, out int opcode);
+			int opcode;
+			int literal = LiteralLength(src, ref pos, out opcode);
 			Array.Copy(src, pos, dst, dstPos, literal);
 			pos += literal;
 			dstPos += literal;
@@ -934,9 +935,17 @@ namespace DWG
 			}
 
 		/// <summary>
+		/// The CAD object of a handle, of any type
+		/// </summary>
+		internal CADImport.CADEntity ObjByHandle(long handle)
+			{
+			return ObjByHandle(handle, null);
+			}
+
+		/// <summary>
 		/// The CAD object of a handle, when it is of the type asked for (any type for null)
 		/// </summary>
-		internal CADImport.CADEntity ObjByHandle(long handle, Type type = null)
+		internal CADImport.CADEntity ObjByHandle(long handle, Type type)
 			{
 			DWGObject obj = (DWGObject)objects[(int)handle];
 			if (obj == null || (type != null && !type.IsInstanceOfType(obj.Entity)))

@@ -1024,8 +1024,7 @@ namespace HPGL2
 					return;
 				char command = data[pos++];
 				bool sign = value != null && value.Value < 0;
-				PCLProc proc = new PCLProc(delegate (char cmd, bool rel, int param) { PCL(group, parameter, cmd, rel, param); });
-				proc(char.ToUpper(command), sign, value == null ? 0 : (int)value.Value);
+				PCL(group, parameter, char.ToUpper(command), sign, value == null ? 0 : (int)value.Value);
 				if (char.IsUpper(command) || !char.IsLetter(command))
 					return;
 			}
