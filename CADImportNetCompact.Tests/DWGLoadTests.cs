@@ -63,15 +63,6 @@ namespace CADImportNetCompact.Tests
 			Assert.Equal(dxfImage.LayersCount, dwgImage.LayersCount);
 		}
 
-		static List<T> All<T>(CADEntityCollection entities) where T : CADEntity
-		{
-			List<T> result = new List<T>();
-			for (int i = 0; i < entities.Count; i++)
-				if (entities[i] is T)
-					result.Add((T)entities[i]);
-			return result;
-		}
-
 		// text styles, header variables, leaders and the model-space views of the paper-space viewports
 		[Theory]
 		// an R14 leader keeps the DIMASZ of its ISO-25 style; the DXF reader gives it the header's
@@ -86,7 +77,7 @@ namespace CADImportNetCompact.Tests
 			dxfImage.LoadFromFile(Samples.Path("dxf/" + dxf));
 			CADConverter b = dxfImage.Converter;
 
-			List<CADStyle> styles = All<CADStyle>(a.GetSection(ConvSection.Styles).Entities), expected = All<CADStyle>(b.GetSection(ConvSection.Styles).Entities);
+			List<CADStyle> styles = Samples.All<CADStyle>(a.GetSection(ConvSection.Styles).Entities), expected = Samples.All<CADStyle>(b.GetSection(ConvSection.Styles).Entities);
 			Assert.Equal(expected.Count, styles.Count);
 			for (int i = 0; i < styles.Count; i++)
 			{
@@ -97,10 +88,10 @@ namespace CADImportNetCompact.Tests
 			}
 			Assert.Equal(b.LScale, a.LScale);
 			Assert.Equal(b.PointDisplayMode, a.PointDisplayMode);
-			foreach (CADLeader leader in All<CADLeader>(a.Entities))
+			foreach (CADLeader leader in Samples.All<CADLeader>(a.Entities))
 				Assert.Equal(arrow, leader.ArrowSize, 6);
 
-			List<CADViewPort> viewports = All<CADViewPort>(a.Entities), expectedViewports = All<CADViewPort>(b.Entities);
+			List<CADViewPort> viewports = Samples.All<CADViewPort>(a.Entities), expectedViewports = Samples.All<CADViewPort>(b.Entities);
 			viewports.Sort((x, y) => x.MSpaceHeight.CompareTo(y.MSpaceHeight));
 			expectedViewports.Sort((x, y) => x.MSpaceHeight.CompareTo(y.MSpaceHeight));
 			Assert.Equal(expectedViewports.Count, viewports.Count);

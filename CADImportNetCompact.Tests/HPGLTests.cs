@@ -18,11 +18,7 @@ namespace CADImportNetCompact.Tests
 
 		static T[] All<T>(CADConverter conv) where T : CADEntity
 		{
-			System.Collections.Generic.List<T> result = new System.Collections.Generic.List<T>();
-			for (int i = 0; i < conv.Entities.Count; i++)
-				if (conv.Entities[i] is T)
-					result.Add((T)conv.Entities[i]);
-			return result.ToArray();
+			return Samples.All<T>(conv.Entities).ToArray();
 		}
 
 		static DRect Box(CADConverter conv)

@@ -31,6 +31,16 @@ namespace CADImportNetCompact.Tests
 			return bmp;
 		}
 
+		// the entities of a kind
+		public static System.Collections.Generic.List<T> All<T>(CADEntityCollection entities) where T : CADEntity
+		{
+			System.Collections.Generic.List<T> result = new System.Collections.Generic.List<T>();
+			for (int i = 0; i < entities.Count; i++)
+				if (entities[i] is T)
+					result.Add((T)entities[i]);
+			return result;
+		}
+
 		// a pixel that is not background within r pixels of (x, y)
 		public static bool InkNear(Bitmap bmp, Point p, int r)
 		{
