@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using CADImport;
 using Xunit;
@@ -157,6 +158,57 @@ namespace CADImportNetCompact.Tests
 			CADPolyLine mesh = (CADPolyLine)ByHandle(image, 0x12);
 			Assert.True(mesh.IsPolygonMesh);
 			Assert.True(Samples.InkNear(bmp, image.GetPoint(new DPoint(35, 10, 0)), 1));
+		}
+
+		static string[] Texts(CADEntity group)
+		{
+			string[] texts = new string[group.Count];
+			for (int i = 0; i < texts.Length; i++)
+				texts[i] = ((CADText)group.Entities[i]).Text;
+			return texts;
+		}
+
+		[Fact]
+		public void TextEscapesAndMTextLinesAndStacks()
+		{
+			// %% followed by no code, or by a code of three digits
+			Assert.Equal("ABCx", ((CADText)Samples.FromText("0\nTEXT\n8\n0\n40\n1\n1\nABC%%x\n").Converter.Entities[0]).UnicodeText);
+			Assert.Equal("ABC", ((CADText)Samples.FromText("0\nTEXT\n8\n0\n40\n1\n1\n%%065BC\n").Converter.Entities[0]).UnicodeText);
+			// a first word wider than the MTEXT goes on a line of its own
+			string mtext = "0\nMTEXT\n8\n0\n40\n1\n41\n6\n71\n1\n1\n";
+			Assert.Equal(new string[] { "ABCDEFGH", "IJ KL" }, Texts(((CADMText)Samples.FromText(mtext + "ABCDEFGH IJ KL\n").Converter.Entities[0]).Block));
+			// stacked text: a subscript, and a superscript that leaves the extents whole
+			Assert.Equal(new string[] { "x", "2", " y" }, Texts(((CADMText)Samples.FromText(mtext + "x\\S^2; y\n").Converter.Entities[0]).Block));
+			Assert.InRange(Samples.FromText(mtext + "x\\S2^; y\n").Converter.Entities[0].Box.left, 0, 1);
+		}
+
+		[Fact]
+		public void WidthPolylineArcsAndACISSplines()
+		{
+			// a half circle from 0,0 to 10,0 whose width grows from 1 to 3, then a line 1 wide
+			string polyline = "0\nLWPOLYLINE\n8\n0\n90\n3\n70\n0\n10\n0\n20\n0\n40\n1\n41\n3\n42\n1\n10\n10\n20\n0\n40\n1\n41\n1\n10\n20\n20\n0\n";
+			CADImage image = Samples.FromText(polyline);
+			Bitmap bmp = Samples.Draw(image, 400, 200);
+			// 4 from the centre 5,0, three quarters along the arc, where the half width is over 1
+			Assert.True(Samples.InkNear(bmp, image.GetPoint(new DPoint(5 + 4 * Math.Cos(-Math.PI / 4), 4 * Math.Sin(-Math.PI / 4), 0)), 0));
+			CADPolyLine poly = (CADPolyLine)image.Converter.Entities[0];
+			poly.Iterate(image.Converter, delegate (CADEntity e) { });
+			image = new CADImage();
+			image.Converter.AllArcsAsCurves = false;
+			Assert.NotNull(((CADPolyLine)Samples.FromText(polyline, image).Converter.Entities[0]).Arrows);
+
+			// a REGION whose edge is a cubic spline through -1,1 and -1,2 (ACIS text, each character c written as 159 - c)
+			string[] sat = { "400 112 1 0 ", "16 Autodesk AutoCAD 20 ASM 230.7.0.65535 NT 0 ", "25.4 1e-06 1e-10 ",
+				"body $-1 $1 $-1 $-1 #", "lump $-1 $-1 $2 $0 #", "shell $-1 $-1 $-1 $3 $-1 $1 #", "face $-1 $-1 $4 $2 $-1 $-1 forward single #",
+				"loop $-1 $-1 $5 $3 #", "coedge $-1 $5 $5 $-1 $6 forward $4 $-1 #", "edge $-1 $7 $8 $5 $11 forward #",
+				"vertex $-1 $6 $9 #", "vertex $-1 $6 $10 #", "point $-1 0 0 0 #", "point $-1 0 3 0 #",
+				"intcurve-curve $-1 forward { exactcur nurbs 3 open 2 0 3 1 3 0 0 0 1 -1 1 0 1 -1 2 0 1 0 3 0 1 } I I #" };
+			string region = "0\nREGION\n8\n0\n70\n1\n";
+			foreach (string line in sat)
+				region += "1\n" + new string(line.Select(c => c == ' ' ? ' ' : (char)(159 - c)).ToArray()) + "\n";
+			CADEntity edges = Samples.FromText(region).Converter.Entities[0];
+			Assert.Equal(1, edges.Count);
+			Assert.Equal(new DPoint(-1, 1, 0), ((CADSpline)edges.Entities[0]).Controls[1]);
 		}
 	}
 }

@@ -70,6 +70,19 @@ namespace CADImportNetCompact.Tests
 			Assert.Empty(All<FlatPoly>(Read("IN;SP1;IW0,0,100,100;PU200,200;PD300,300;")));
 			box = Box(Read("IN;SP1;IW0,0,100,100;PU50,50;PD300,50;"));
 			Assert.Equal(100, box.right, 6);
+			// a closed polyline in a flat polyline counts its closing point
+			FlatPoly flat = new FlatPoly();
+			CADPolyLine poly = new CADPolyLine();
+			foreach (DPoint p in new DPoint[] { new DPoint(0, 0, 0), new DPoint(1, 0, 0), new DPoint(1, 1, 0) })
+			{
+				CADVertex v = new CADVertex();
+				v.Point = p;
+				poly.AddEntity(v);
+			}
+			poly.Closed = true;
+			poly.Loaded(conv);
+			flat.Add(poly);
+			Assert.Equal(flat.PCount(), (int)flat.Counts[0]);
 		}
 
 		[Fact]

@@ -101,6 +101,14 @@ namespace CADImportNetCompact.Tests
 			int with = Ink(Samples.Draw(dims, 200, 300));
 			dims.DimensionsVisible = false;
 			Assert.True(Ink(Samples.Draw(dims, 200, 300)) < with);
+
+			// GDI+ arcs: a quarter circle of radius 5 at 0,0 and the upper half of an ellipse 10 by 5 at 20,0
+			CADImage arcs = Samples.FromText("0\nARC\n8\n0\n10\n0\n20\n0\n40\n5\n50\n0\n51\n90\n" +
+				"0\nELLIPSE\n8\n0\n10\n20\n20\n0\n11\n5\n21\n0\n40\n0.5\n41\n0\n42\n3.14159265\n0\nLINE\n8\n0\n10\n-6\n20\n-6\n11\n26\n21\n6\n");
+			arcs.UseWinEllipse = true;
+			bmp = Samples.Draw(arcs, 400, 150);
+			Assert.True(Samples.InkNear(bmp, arcs.GetPoint(new DPoint(5 * Math.Cos(0.5), 5 * Math.Sin(0.5), 0)), 2));
+			Assert.True(Samples.InkNear(bmp, arcs.GetPoint(new DPoint(20, 2.5, 0)), 2));
 		}
 
 		[Fact]
@@ -143,6 +151,7 @@ namespace CADImportNetCompact.Tests
 			using (Bitmap saved = new Bitmap(stream))
 				Assert.Equal(80, saved.Height);
 			image.SaveImageToClipboard(new DRect(0, 0, 60, 40));
+			Assert.ThrowsAny<Exception>(() => image.SaveToFile(TempFile("missing/saved.jpg"), ImageFormat.Jpeg, new DRect(0, 0, 30, 20)));
 		}
 
 		[Fact]
@@ -196,9 +205,20 @@ namespace CADImportNetCompact.Tests
 			bmp = Samples.Draw(turned, 300, 400);
 			// turned by 90 degrees: the circle's rightmost point 4,1 goes to -1,4
 			Assert.True(Samples.InkNear(bmp, turned.GetPoint(new DPoint(-1, -16, 0)), 2));
+			// sorting by a SORTENTSTABLE keeps the insert, which has no handle
+			CADImage sorted = Load(Samples.Path("dxf/sample_AC1015_ascii.dxf"));
+			sorted.AddScaledDXF(other, "other", new DPoint(20, 0, 0), new DPoint(1, 1, 1), 0);
+			int count = sorted.Converter.Entities.Count;
+			sorted.Converter.SortEntities();
+			Assert.Equal(count, sorted.Converter.Entities.Count);
+			// a reference that is not found leaves the folder of the drawing as it was
+			CADImage.currentDir = "C:\\a\\b\\";
+			Assert.False(new CADXRef().AddCADImage("..\\missing.dxf"));
+			Assert.Equal("C:\\a\\b\\", CADImage.currentDir);
 		}
 
-		// a font in the SHX format: shape 0 names it, the letter I is a stroke 6 high and 2 wide
+		// a font in the SHX format: shape 0 names it, the letter I is a stroke 6 high and 2 wide,
+		// N a stroke to 3,6 in half steps (1/2 right, 1 up)
 		static void WriteFont(string path)
 		{
 			MemoryStream s = new MemoryStream();
@@ -206,15 +226,19 @@ namespace CADImportNetCompact.Tests
 			w.Write(System.Text.Encoding.ASCII.GetBytes("AutoCAD-86 shapes 1.0\r\n\x1a"));
 			byte[] info = { (byte)'T', (byte)'X', (byte)'T', 0, 6, 2, 0, 0 };
 			byte[] letter = { 0, 1, 0x64, 2, 0x6C, 0x20, 0 };
+			byte[] slant = { 0, 1, 0x13, 0x13, 0x13, 0x13, 0x13, 0x13, 2, 0x6C, 0 };
 			w.Write((ushort)0);
-			w.Write((ushort)'I');
-			w.Write((ushort)2);
+			w.Write((ushort)'N');
+			w.Write((ushort)3);
 			w.Write((ushort)0);
 			w.Write((ushort)info.Length);
 			w.Write((ushort)'I');
 			w.Write((ushort)letter.Length);
+			w.Write((ushort)'N');
+			w.Write((ushort)slant.Length);
 			w.Write(info);
 			w.Write(letter);
+			w.Write(slant);
 			w.Write(new byte[128]);
 			File.WriteAllBytes(path, s.ToArray());
 		}
@@ -244,6 +268,7 @@ namespace CADImportNetCompact.Tests
 				bmp = Samples.Draw(image, 300, 300);
 				Assert.True(Samples.InkNear(bmp, image.GetPoint(new DPoint(2, 5, 0)), 1));
 				Assert.False(Samples.InkNear(bmp, image.GetPoint(new DPoint(1, 5, 0)), 1));
+				Assert.Equal(3, Samples.FromText("0\nTEXT\n8\n0\n40\n6\n1\nN\n").Converter.Entities[0].Box.right, 6);
 			}
 			finally
 			{

@@ -20,6 +20,15 @@ namespace CADImportNetCompact.Tests
 			return System.IO.Path.GetFullPath(System.IO.Path.Combine(dir, "../shared/samples", name));
 		}
 
+		// a drawing of the given entities, loaded from a stream
+		public static CADImage FromText(string entities, CADImage image = null)
+		{
+			if (image == null)
+				image = new CADImage();
+			image.LoadFromStream(new MemoryStream(System.Text.Encoding.ASCII.GetBytes("0\nSECTION\n2\nENTITIES\n" + entities + "0\nENDSEC\n0\nEOF\n")));
+			return image;
+		}
+
 		public static Bitmap Draw(CADImage image, int width, int height)
 		{
 			Bitmap bmp = new Bitmap(width, height);

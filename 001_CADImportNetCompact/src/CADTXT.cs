@@ -642,11 +642,11 @@ namespace CADImport
 						Str2 = Str.Substring(number + 2,3);
 					}
 					
-					for( i = 1,L = Str2.Length; i< L; i++ )
+					for( i = 0,L = Str2.Length; i< L; i++ )
 					{
 						if ( Str2[i] < 48 || Str2[i] > 57 )
 						{
-							Str2.ToCharArray()[i] = '\0';
+							Str2 = Str2.Substring(0,i);
 							break;
 						}
 					}
@@ -659,10 +659,10 @@ namespace CADImport
 					{
 						code = Convert.ToInt32('?');
 					}						
-					codeAbscent = Convert.ToInt32(code > 0) + Convert.ToInt32(code > 9) + Convert.ToInt32(code > 99);
-					if (codeAbscent == 0 || Str2 == "" || Str2[1] == 0)
+					codeAbscent = code > 0 ? Str2.Length : 0;
+					if (codeAbscent == 0 || Str2 == "" || Str2[0] == 0)
 					{
-						unicodeText += Str.Substring(0,number - 1);
+						unicodeText += Str.Substring(0,number);
 						loc = number + 2;
 						Str = Str.Substring(loc,Str.Length - loc);
 						flag = true;
@@ -1199,7 +1199,7 @@ namespace CADImport
                         this.rotation = 0;
                         if ((R.X != 0) && (R.Y != 0))
                         {
-                            this.rotation = (float)CADConst.Degree(Math.Atan(R.Y / R.X));
+                            this.rotation = (float)CADConst.Degree(Math.Atan2(R.Y, R.X));
                         }
                         this.scale = (float)K;
                     }

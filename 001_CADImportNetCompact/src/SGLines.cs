@@ -379,7 +379,7 @@ namespace CADImport
                     M1 = (float)(Math.Sqrt(CADConst.Sqr(Pt2.X - BasePt.X) + CADConst.Sqr(Pt2.Y - BasePt.Y)) / this.scale);
                 }
 
-                if ((BasePt.X > Pt1.X || BasePt.Y > Pt2.Y))
+                if ((BasePt.X > Pt1.X || BasePt.X > Pt2.X))
                 {
                     NPt = SGFloor(M1 / this.patternLength) + 1;
                     BasePt.X = BasePt.X - patternLength * NPt;

@@ -160,7 +160,7 @@ namespace CADImport
 						y_off = 0;
 						s_off = 0;
 						poly = new ArrayList();
-						n = (ushort)index;
+						n = se.shapeNumber;
 						if (!F.GetSymbol(n, y_off, s_off, Vertical, false, false, false, poly, ref y_off, ref s_off)) {
 							SHXFont.SHXFreePoly(poly);
 							continue;
@@ -229,7 +229,7 @@ namespace CADImport
 						y_off = 0;
 						s_off = 0;
 						poly = new ArrayList();
-						n = (ushort)index;
+						n = se.shapeNumber;
 						if (!F.GetSymbol(n, y_off, s_off, Vertical, false, false, false, poly, ref y_off, ref s_off)) {
 							SHXFont.SHXFreePoly(poly);
 							continue;
@@ -238,10 +238,9 @@ namespace CADImport
 							SHXFont.SHXFreePoly(poly);
 						}
 					}
-				}
-				for (i = 0; i < L; i++) {
 					RealLeft  = Min(RealLeft, se.firstDown);
 					RealRight = Max(RealRight, se.lastDown);
+					RealTop = Max(RealTop, se.top);
 					RealBottom = RealBottom + se.yoff;
 				}
 				Width = RealRight - RealLeft;
@@ -644,7 +643,7 @@ namespace CADImport
 								ref double CpX, ref double CpY, bool penDown) {
 			// high nibble is the vector length, low nibble its direction
 			int Len = Code >> 4;
-			int Half = Len / 2;
+			double Half = Len / 2.0;
 			double dX = 0;
 			double dY = 0;
 			switch (Code & 0x0f) {
@@ -1021,6 +1020,8 @@ namespace CADImport
 								byte4 = GetByte(ref i, S);
 								CpX = byte1*Scale;
 								CpY = byte2*Scale;
+								symW = (ushort)FindSymbol(symW, false);
+								ReadBigSHX(symW);
 								Traversable = ExtSubSymb(symW, ref CpX, ref CpY, ref Scale, byte3, byte4,
 												  (bool)Vert, (bool)Backward, Poly);
 								if (!Traversable) {
@@ -1330,6 +1331,12 @@ namespace CADImport
 			return B;
 		}
 
+		// the big font's height in heights of the normal font
+		private static double BigScale(SHXFont Font, SHXFont BigFont) {
+			if (Font.above == 0) return 1;
+			return (double)BigFont.above / Font.above;
+		}
+
 		private static double Min(double A, double B) {
 			if (A < B) return A;
 			return B;
@@ -1470,7 +1477,7 @@ namespace CADImport
 								Big = true;
 								if (!BigFont.GetSymbol(c, X, Y, Vertical, Backward, false,
 														false, Poly, ref X, ref Y)) {
-									Font.GetScaledSymbol('?', X, Y, BigFont.above/Font.above,
+									Font.GetScaledSymbol('?', X, Y, BigScale(Font, BigFont),
 														  Vertical, Backward, false, false, Poly,
 														  ref X, ref Y);
 								}
@@ -1479,11 +1486,11 @@ namespace CADImport
 						else {
 							if (AllSmall) {
 								if (!Font.GetScaledSymbol((ushort)Text[i], X, Y,
-														   BigFont.above/Font.above,
+														   BigScale(Font, BigFont),
 														   Vertical, Backward, false, false, Poly,
 														   ref X, ref Y)) {
 									Font.GetScaledSymbol('?', X, Y,
-														  BigFont.above/Font.above, Vertical,
+														  BigScale(Font, BigFont), Vertical,
 														  Backward, false, false, Poly, ref X, ref Y);
 								}
 							}
@@ -1518,7 +1525,7 @@ namespace CADImport
 							Big = true;
 							if (!BigFont.GetSymbol(c, X, Y, Vertical, Backward, false,
 												false, Poly, ref X, ref Y)) {
-								Font.GetScaledSymbol('?', X, Y, BigFont.above/Font.above,
+								Font.GetScaledSymbol('?', X, Y, BigScale(Font, BigFont),
 												  Vertical, Backward, false, false, Poly,
 												  ref X, ref Y);
 							}
@@ -1526,10 +1533,10 @@ namespace CADImport
 						else {
 							if (AllSmall) {
 								if (!Font.GetScaledSymbol((ushort)WideText[i], X, Y,
-													 BigFont.above/Font.above,
+													 BigScale(Font, BigFont),
 													 Vertical, Backward, false, false, Poly,
 													 ref X, ref Y)) {
-									Font.GetScaledSymbol('?', X, Y, BigFont.above/Font.above,
+									Font.GetScaledSymbol('?', X, Y, BigScale(Font, BigFont),
 													  Vertical, Backward, false, false, Poly,
 													  ref X, ref Y);
 								}

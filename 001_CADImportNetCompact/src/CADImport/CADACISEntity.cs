@@ -119,7 +119,7 @@ namespace CADImport
                 (byte)(((aEntity.Flags & 247) | ((byte)Convert.ToInt32(vIsCoEdgeReversed)) << 3));
         }
 
-        private double StrToVarExpt(string stringVar, int code)
+        private double StrToVarExpt(string stringVar, double code)
         {
             try
             {
@@ -424,8 +424,8 @@ namespace CADImport
             }
             while ((vS.Length == 0) && (vPos < vTmpStr.Length));
 
-            aValue = StrToVarExpt(vS, -1);
-            if (aValue == (-1))
+            aValue = StrToVarExpt(vS, double.NaN);
+            if (double.IsNaN(aValue))
             {
                 aValue = 0;
                 return 1;

@@ -719,13 +719,15 @@ namespace CADImport {
 			ArrayList Check   = new ArrayList();
 			for (int i = 0; i < HSize; ++i)
 				Check.Add(null);
+			ArrayList NoHandle = new ArrayList(); // handle 0 or -1: outside the buckets, kept at the end
 			int count = entities.Count;
 			for (int i = 0; i < count; ++i) {
 				int ind = (int) (Entities[i].Handle - HMin);			
 				if (ind >= 0) {
 					Bucket[ind] = Entities[i];
 					Check[ind]  = Entities[i];
-				}
+				} else
+					NoHandle.Add(Entities[i]);
 			}
 			count = sortEntsTable.handlesOld.Count;	
 			for (int i = 0; i < count; ++i) {
@@ -771,6 +773,8 @@ namespace CADImport {
 					}
 				}
 			}
+			foreach (CADEntity ent in NoHandle)
+				Entities.Add(ent);
 		}
 
 		private int QwickFind (int AHandle, int AFEntitiesCnt, ArrayList AHandles){

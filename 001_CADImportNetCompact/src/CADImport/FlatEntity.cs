@@ -128,7 +128,7 @@ namespace CADImport
 				tmpVal=p.DottedSingPts[0].Y;
 				Points.Add(tmpVal);
 			}
-			Counts.Add(p.DottedSingPts.Count);
+			Counts.Add(p.DottedSingPts.Count + (p.Closed ? 1 : 0));
 		}
 
     }

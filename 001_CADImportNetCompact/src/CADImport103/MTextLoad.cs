@@ -248,10 +248,10 @@ namespace CADImport
             }
             ATextSplit.Text = vStrCpy;
             ATextSplit.Loaded(AConverter);
-            vPosSpace = vStrCpy.Length - 1;
+            vPosSpace = vStrCpy.Length;
             vStr = vTextString;
             // Check spacing
-            while (vStr[vPosSpace] == ' ')
+            while (vPosSpace < vStr.Length && vStr[vPosSpace] == ' ')
             {
                 vPosSpace++;                
                 if (vStr.Length == (vPosSpace + 1))
@@ -727,8 +727,9 @@ namespace CADImport
                     vText.Text = vStrOrg.Substring(0, vPosSlash);
                     vText.textParse.textPos = CADTextPos.HiWord;
                     vText.Loaded(AConverter);
+                    X = (float)vText.Box.right;
                     vStrOrg = vStrOrg.Remove(0, vPosSlash + 1);
-                    vPosSlash = 0;
+                    vPosSlash = -1;
                     for (I = 0; I < vStrOrg.Length; I++)
                     {
                         if (vStrOrg[I] != ' ')
@@ -740,13 +741,15 @@ namespace CADImport
                 }
                 else
                 {
-                    vPosSlash = 0;
+                    vPosSlash = -1;
                     vText.textParse.textPos = CADTextPos.LowWord;
-                    I = 1;
-                    while ((I < vText.Text.Length) && ((vText.Text[I] == ' ') || (vText.Text[I] == '^')))
+                    I = 0;
+                    while ((I < vText.Text.Length) && ((vText.Text[I] == ' ') || (vText.Text[I] == '^') || (vText.Text[I] == '/')))
                     {
-                        vText.Text = vText.Text.Remove(1, 1);
+                        vText.Text = vText.Text.Remove(0, 1);
                     }
+                    vText.Loaded(AConverter);
+                    X = (float)vText.Box.right;
                 }
                 if (vPosSlash > -1)
                 {

@@ -926,8 +926,10 @@ namespace CADImport
 				pt.X = (int)(pt.X - radiusX);
 				pt.Y = (int)(pt.Y - radiusY);
 				if (ellipse.EndAngle == 0 || ellipse.EndAngle == 360)
+				{
 					gr.DrawEllipse(pen, pt.X, pt.Y, (int)radiusX * 2, (int)radiusY * 2);
-				return;
+					return;
+				}
 			}
 			DrawPolyLine(sender);
 		}
@@ -935,7 +937,19 @@ namespace CADImport
 		{
 			if (useWinEllipse && ((CADCircle)sender).Lines.IsSolid() && converter.vPort.X == 0 && converter.vPort.Y == 0 && converter.vPort.Z == 1 && !IsDrawingRotated)
 			{
-				ApplyPen(((CADArc)sender).Pen);
+				CADArc arc = (CADArc)sender;
+				ApplyPen(arc.Pen);
+				double radius = arc.Radius * (clientRect.right - clientRect.left) / AbsWidth;
+				Point pt = GetPoint(arc.Point);
+				float sweep = (float)(arc.EndAngle - arc.StartAngle);
+				if (sweep <= 0)
+					sweep += 360;
+				if (IsDrawOnBitMap)
+				{
+					AddSelectionMatrix(sender);
+					ObjectsSelection.CurrentSelection.selectionMatrix.Graph.DrawArc(ObjectsSelection.CurrentSelection.selectionMatrix.Pen, (int)(pt.X - radius), (int)(pt.Y - radius), (int)(radius * 2), (int)(radius * 2), -(float)arc.EndAngle, sweep);
+				}
+				gr.DrawArc(pen, (int)(pt.X - radius), (int)(pt.Y - radius), (int)(radius * 2), (int)(radius * 2), -(float)arc.EndAngle, sweep);
 				return;
 			}
 			DrawPolyLine(sender);
@@ -1711,9 +1725,9 @@ namespace CADImport
 			{
 				bm.Save(FileName, ImgFormat);
 			}
-			catch
+			finally
 			{
-				return;
+				bm.Dispose();
 			}
 			return;
 		}

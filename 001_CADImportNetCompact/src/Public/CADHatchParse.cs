@@ -131,7 +131,7 @@ namespace CADImport
 							// twice. To avoid it we check every found intersection point.
 							// We shouldn't forget also about degenerated polylins, when they intersect.
 
-							for (shiftLeft = 0; shiftLeft < parsedLines.Count; shiftLeft++)
+							for (shiftLeft = countStart; shiftLeft < parsedLines.Count; shiftLeft++)
 								if (Math.Abs(CrossPt.X - ((CAD2DPoint)parsedLines[shiftLeft]).X) < CADConst.accuracy &&
 									Math.Abs(CrossPt.Y - ((CAD2DPoint)parsedLines[shiftLeft]).Y) < CADConst.accuracy)
 								{
@@ -171,7 +171,7 @@ namespace CADImport
 									}
 									else
 									{
-										NextBoundaryPt2 = (CAD2DPoint)boundaryLinesHalf[existingPtIndex];
+										NextBoundaryPt2 = (CAD2DPoint)boundaryLinesHalf[existingPtIndex - countStart];
 										NextBoundaryPt = NextBoundaryPt2;
 										if (j + shiftRight < polyline.Count - 1)
 										{

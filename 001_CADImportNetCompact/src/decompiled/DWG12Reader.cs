@@ -350,11 +350,12 @@ namespace DWG
 				rec.Opts				= ReadUShort(fStream);
 
 				// JUMP: the entities go on at the address; with its high bit set, in the extra entities after the blocks
+				// (Unused2 holds the size of that section in its low 24 bits)
 				if (rec.Kind == 0x12)
 				{
 					int address			= rec.Layer | (rec.Opts << 16);
 					aStart				= address < 0 ? header.BlockEnd + (address & 0x7fffffff) : address;
-					end					= address < 0 ? int.MaxValue : anEnd;
+					end					= address < 0 ? header.BlockEnd + (header.Unused2 & 0xffffff) : anEnd;
 					continue;
 				}
 

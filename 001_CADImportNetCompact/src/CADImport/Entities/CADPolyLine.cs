@@ -711,14 +711,14 @@ namespace CADImport
 			}
 
 			{
-				if (Count>0 && ((CADVertex)Vertexes[0]).StartWidth > 0)
+				if (entities.Count>0 && ((CADVertex)Vertexes[0]).StartWidth > 0)
 				{
 					acrrForDelete = true;
 					width1 = ((CADVertex)Vertexes[0]).StartWidth;
 					
 					v0 = null;
 					{
-						int upToCount = Count - 1;
+						int upToCount = entities.Count - 1;
 						for(int i=0;i<upToCount;i++)
 						{
 							v0 = (CADVertex)Vertexes[i];
@@ -743,7 +743,7 @@ namespace CADImport
 				}
 			}
 			{
-				int upToCount = Count - 1;
+				int upToCount = entities.Count - 1;
 				for (int i = 0; i < upToCount; i++)
 				{
 					v0 = (CADVertex)Vertexes[i];
@@ -786,7 +786,7 @@ namespace CADImport
 								if (k >= 0)
 								{
 									int firstPPointCount = k + CircleSteps;
-									for(int j = k; j > firstPPointCount; j++)
+									for(int j = k; j < firstPPointCount - 1; j++)
 									{
 										width1 = halfStartWidth + (j - k) * delta;
 										width0 = halfStartWidth + (j + 1 - k) * delta;
@@ -904,7 +904,7 @@ namespace CADImport
 		
 		public override void Iterate(CADConverter AConverter, CADEntityProc Proc)
 		{
-			int upToCount = polyLineEntities.Count;
+			int upToCount = polyLineEntities == null ? 0 : polyLineEntities.Count;
 			if (!AConverter.AllArcsAsCurves)
 			{
 				for(int i=0;i<upToCount;i++)

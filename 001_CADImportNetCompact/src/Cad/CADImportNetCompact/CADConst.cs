@@ -611,8 +611,8 @@ namespace CADImport
                 for(I = 0; I < macroStrings.Count; I++)
                 {
                     p = ((string)macroStrings[I]).IndexOf("=");
-                    if (p != 0)
-                        Result.Replace((string)macroStrings[I], ((string)macroStrings[I]).Substring(p + 1, ((string)macroStrings[I]).Length));
+                    if (p > 0)
+                        Result = Result.Replace(((string)macroStrings[I]).Substring(0, p), ((string)macroStrings[I]).Substring(p + 1));
                 }
             }
             Result = Result.Replace("%%D", "°");//%%176

@@ -111,8 +111,12 @@ namespace CADImport
 				tmp = new HatchPatternData();
 				hatchPatternData.Add(tmp);
 				tmpSrc = (HatchPatternData) locSource.hatchPatternData[n];
-				tmp = tmpSrc;
-				if (tmp.lines != null)
+				tmp.baseP     = tmpSrc.baseP;
+				tmp.offset    = tmpSrc.offset;
+				tmp.lineAngle = tmpSrc.lineAngle;
+				tmp.dashNum   = tmpSrc.dashNum;
+				tmp.isDash    = tmpSrc.isDash;
+				if (tmpSrc.lines != null)
 				{
 					tmp.lines = new sgLines();
 					tmp.lines.Assign(tmpSrc.lines);

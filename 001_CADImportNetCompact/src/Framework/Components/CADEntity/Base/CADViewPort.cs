@@ -345,7 +345,7 @@ namespace CADImport
                         return oboundary;
                 }
             }
-			return oboundary;
+			return null;
         }
 		//---------------------------------------------------------------------------
         internal void Offset(DPoint P)
@@ -447,29 +447,26 @@ namespace CADImport
 
                 ApplyLayers(AConverter);
 
+                CADIterate tmpCADIterate = (CADIterate)AConverter.Params.Clone();
+                int tmpPaperSpace = AConverter.PaperSpace;
                 try
                 {
-                    CADIterate tmpCADIterate = (CADIterate)AConverter.Params.Clone();
-
                     AConverter.Params.matrix = CADMatrix.MatXMat(matrix, AConverter.Params.matrix);
                     AConverter.Params.additional = Convert.ToInt32(CADConst.IsRotated(AConverter.Params.matrix));
                     AConverter.Params.insert = null;
                     AConverter.Params.xScale = 0;
                     AConverter.Params.yScale = 0;
-                    int tmpPaperSpace = AConverter.PaperSpace;
                     AConverter.PaperSpace = 0;
                     AConverter.Iterate(Proc, AConverter.Params);
-
-                    CADConst.CopyConv(AConverter, tmpCADIterate);
-
-                    AConverter.PaperSpace = tmpPaperSpace;
-                    AConverter.OnViewPort(this);
                 }
                 catch
                 { }
 
                 finally
                 {
+                    CADConst.CopyConv(AConverter, tmpCADIterate);
+                    AConverter.PaperSpace = tmpPaperSpace;
+                    AConverter.OnViewPort(this);
                     AConverter.viewPortRect = CADConst.BadRect();
                     AConverter.viewPortCut = false;
 

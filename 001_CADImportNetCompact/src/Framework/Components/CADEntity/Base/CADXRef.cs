@@ -148,6 +148,7 @@ namespace CADImport
                     path = CADImport.CADImage.currentDir + path;
                     if (!System.IO.File.Exists(path))
                     {
+                        CADImport.CADImage.currentDir = currentDir;
                         return false;
                     }
                 }
@@ -159,7 +160,10 @@ namespace CADImport
                 cADImage = new DWG.DWGImage();
 
             if (cADImage == null) 
+            {
+                CADImport.CADImage.currentDir = currentDir;
                 return false;
+            }
             cADImage.isWithoutMargins = true;
             try
             {

@@ -84,10 +84,10 @@ namespace CADImport
 				CADBlock block;
 				CADSolid solid = new CADSolid();
 				AConverter.OnCreate(solid);
-				solid.Point = new DPoint(-1.0f, 0, 0);
+				solid.Point = new DPoint(-1.0f, -1.0f / 6, 0);
 				solid.Point1 = new DPoint(0, 0, 0);
 				solid.Point2 = solid.Point;
-				solid.Point3 = new DPoint(-1.0f, 0, 0);
+				solid.Point3 = new DPoint(-1.0f, 1.0f / 6, 0);
 				solid.Color = CADConst.clByBlock;
 				block = new CADBlock();
 				block.Name = CADConst.cnstBlockNameDefault;
@@ -112,10 +112,10 @@ namespace CADImport
 				CADLine line;
 				solid = new CADSolid();
 				AConverter.OnCreate(solid);
-				solid.Point = new DPoint(-1.0f, 0, 0);
+				solid.Point = new DPoint(-1.0f, -1.0f / 6, 0);
 				solid.Point1 = CADConst.cnstFPointZero;
 				solid.Point2 = solid.Point;
-				solid.Point3 = new DPoint(-1.0f, 0, 0);
+				solid.Point3 = new DPoint(-1.0f, 1.0f / 6, 0);
 				solid.Color = CADConst.clByBlock;
 				AConverter.Loads(solid);
 				line = new CADLine();
