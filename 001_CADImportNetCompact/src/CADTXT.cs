@@ -660,7 +660,7 @@ namespace CADImport
 						code = Convert.ToInt32('?');
 					}						
 					codeAbscent = code > 0 ? Str2.Length : 0;
-					if (codeAbscent == 0 || Str2 == "" || Str2[0] == 0)
+					if (codeAbscent == 0)
 					{
 						unicodeText += Str.Substring(0,number);
 						loc = number + 2;

@@ -941,15 +941,16 @@ namespace CADImport
 				ApplyPen(arc.Pen);
 				double radius = arc.Radius * (clientRect.right - clientRect.left) / AbsWidth;
 				Point pt = GetPoint(arc.Point);
+				Rectangle rect = new Rectangle((int)(pt.X - radius), (int)(pt.Y - radius), (int)(radius * 2), (int)(radius * 2));
 				float sweep = (float)(arc.EndAngle - arc.StartAngle);
 				if (sweep <= 0)
 					sweep += 360;
 				if (IsDrawOnBitMap)
 				{
 					AddSelectionMatrix(sender);
-					ObjectsSelection.CurrentSelection.selectionMatrix.Graph.DrawArc(ObjectsSelection.CurrentSelection.selectionMatrix.Pen, (int)(pt.X - radius), (int)(pt.Y - radius), (int)(radius * 2), (int)(radius * 2), -(float)arc.EndAngle, sweep);
+					ObjectsSelection.CurrentSelection.selectionMatrix.Graph.DrawArc(ObjectsSelection.CurrentSelection.selectionMatrix.Pen, rect, -(float)arc.EndAngle, sweep);
 				}
-				gr.DrawArc(pen, (int)(pt.X - radius), (int)(pt.Y - radius), (int)(radius * 2), (int)(radius * 2), -(float)arc.EndAngle, sweep);
+				gr.DrawArc(pen, rect, -(float)arc.EndAngle, sweep);
 				return;
 			}
 			DrawPolyLine(sender);
