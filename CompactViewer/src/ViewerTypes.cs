@@ -1,7 +1,4 @@
 using System.Drawing;
-using System.Windows.Forms;
-using System.Resources;
-using CADImportNetCompact;
 
 namespace CompactViewer
 {
