@@ -145,7 +145,7 @@ namespace CADImport
 			}
 			set
 			{
-				flag = (byte)((int)flag & 0xFE | (int)Convert.ToByte(value));
+				flag = (byte)(flag & 0xFE | Convert.ToByte(value));
 			}
 		}
 
@@ -278,7 +278,7 @@ namespace CADImport
 			}
 			set
 			{
-				flag = (byte)((int)flag & 0xFD | Convert.ToByte(value) << 1);
+				flag = (byte)(flag & 0xFD | Convert.ToByte(value) << 1);
 			}
 		}
 

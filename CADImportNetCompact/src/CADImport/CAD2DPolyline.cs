@@ -49,7 +49,7 @@ namespace CADImport
 			}
 			set
 			{
-				props = (byte)((int)props & 0xFE | (int)Convert.ToByte(value));
+				props = (byte)(props & 0xFE | Convert.ToByte(value));
 			}
 		}
 
@@ -95,7 +95,7 @@ namespace CADImport
 			}
 			set
 			{
-				props = (byte)((int)props & 0xFD | Convert.ToByte(value) << 1);
+				props = (byte)(props & 0xFD | Convert.ToByte(value) << 1);
 			}
 		}
 		

@@ -66,55 +66,55 @@ namespace CADImport {
 
 		public event EventHandler AfterReadEvent {
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			add { onAfterReadEvent  = (EventHandler) (onAfterReadEvent + value); }
+			add { onAfterReadEvent  = onAfterReadEvent + value; }
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { onAfterReadEvent = (EventHandler) (onAfterReadEvent - value); }
+			remove { onAfterReadEvent = onAfterReadEvent - value; }
 		}
 
 		public event EventHandler BeforeReadEvent {
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			add { onBeforeReadEvent = (EventHandler) (onBeforeReadEvent + value); }
+			add { onBeforeReadEvent = onBeforeReadEvent + value; }
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { onBeforeReadEvent = (EventHandler) (onBeforeReadEvent - value); }
+			remove { onBeforeReadEvent = onBeforeReadEvent - value; }
 		}
 
 		public event EventHandler OnCreateEvent {
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add {
-				onCreateEvent = (EventHandler) (onCreateEvent + value);
+				onCreateEvent = onCreateEvent + value;
 			}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove {
-				onCreateEvent = (EventHandler) (onCreateEvent - value);
+				onCreateEvent = onCreateEvent - value;
 			}
 		}
 
 		public event EventHandler OnInsertEvent {
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add {
-				onInsertEvent = (EventHandler) (onInsertEvent + value);
+				onInsertEvent = onInsertEvent + value;
 			}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove {
-				onInsertEvent = (EventHandler) (onInsertEvent - value);
+				onInsertEvent = onInsertEvent - value;
 			}
 	    }
 
 		internal event EventHandler OnReadEvent {
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			add { onReadEvent  = (EventHandler) (onReadEvent + value); }
+			add { onReadEvent  = onReadEvent + value; }
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { onReadEvent = (EventHandler) (onReadEvent - value); }
+			remove { onReadEvent = onReadEvent - value; }
 		}
 
 		public event EventHandler OnViewPortEvent {
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add {
-				onViewPortEvent = (EventHandler) (onViewPortEvent + value);
+				onViewPortEvent = onViewPortEvent + value;
 			}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove {
-				onViewPortEvent = (EventHandler) (onViewPortEvent - value);
+				onViewPortEvent = onViewPortEvent - value;
 			}
 		}
 

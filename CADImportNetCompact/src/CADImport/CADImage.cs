@@ -646,7 +646,7 @@ namespace CADImport
 			Type tp = Entity.GetType();
 			while (tp != typeof(object))
 			{
-				for (int i = 0; i < (int)CADImage.limit; i++)
+				for (int i = 0; i < CADImage.limit; i++)
 					if (tp == this.arrType[i])
 					{
 						int hgi = i;
@@ -813,11 +813,11 @@ namespace CADImport
 			Point pt;
 			double left = extents.left;
 			double right, top, bottom;
-			bottom = (double)extents.bottom;
-			top = (double)extents.top;
+			bottom = extents.bottom;
+			top = extents.top;
 			scaling.offset.X = -left;
 			scaling.offset.Y = -bottom;
-			right = (double)extents.right - left;
+			right = extents.right - left;
 			top -= bottom;
 			if (AWidth == 0) AWidth = 1.0;
 			if (AHeight == 0) AHeight = 1.0;
@@ -1667,7 +1667,7 @@ namespace CADImport
 			if ((Ent is CADViewPort))
 			{
 				((CADViewPort)Ent).VisibleBoundary = vIsVisible;
-				((CADEntity)Ent).OnDraw(Ent);
+				Ent.OnDraw(Ent);
 				return;
 			}
 			if (!vIsVisible)
@@ -2123,7 +2123,7 @@ namespace CADImport
 				g.FillRectangle(new SolidBrush(System.Drawing.Color.White), 0, 0, img.Width, img.Height);
 			isImageDraw = true;
 			this.Draw(g, new System.Drawing.Rectangle(0, 0, (int)R.Width, (int)R.Height),
-				new System.Drawing.Rectangle(0, 0, (int)img.Width, (int)img.Height));
+				new System.Drawing.Rectangle(0, 0, img.Width, img.Height));
 			isImageDraw = false;
 			return img;
 		}

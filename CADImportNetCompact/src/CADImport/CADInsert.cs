@@ -397,7 +397,7 @@ namespace CADImport
 
         private CADEntity GetEntity(int Index)
         {
-            return (CADEntity)this.attribs[Index];
+            return this.attribs[Index];
         }
     }
 }

@@ -90,7 +90,7 @@ namespace CADImport
         {
             get
             {
-                return (double)this.thickness;
+                return this.thickness;
             }
             set
             {
@@ -124,7 +124,7 @@ namespace CADImport
             {
                 if (this.thickness == 0f)
                 {
-                    this.thickness = ((float)value) / 100f;
+                    this.thickness = value / 100f;
                 }
             }
         }

@@ -833,7 +833,7 @@ namespace CADImport
 
 			for(i = 0; i <= lastIndex; i++)
 			{
-				DPoint ppointVal = (DPoint)AList[i];
+				DPoint ppointVal = AList[i];
 				ppointVal.X = ppointVal.X + normal.X;
 				ppointVal.Y = ppointVal.Y + normal.Y;
 				ppointVal.Z = ppointVal.Z + normal.Z;
@@ -896,7 +896,7 @@ namespace CADImport
 			{
 				for(int i = 0; i < dottedSingPts.Count; i++)
 				{
-					Proc((DPoint)dottedSingPts[i]);
+					Proc(dottedSingPts[i]);
 				}
 			}
 			return Result;

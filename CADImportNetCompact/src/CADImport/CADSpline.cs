@@ -231,9 +231,9 @@ namespace CADImport
                         zNext = (double) momentsZ[i + 1];
                         for (j = 0; j < (this.NumberOfParts); j++)
                         {
-                            this.T = ((float) j) / ((float) this.NumberOfParts);
-                            this.T += (float) i;
-                            this.T0 = (float) i;
+                            this.T = j / ((float) this.NumberOfParts);
+                            this.T += i;
+                            this.T0 = i;
                             this.T1 = i + 1;
                             DPoint point3 = new DPoint(this.SplCoord(moment, xNext, point.X, point2.X), this.SplCoord(yCur, yNext, point.Y, point2.Y), this.SplCoord(zCur, zNext, point.Z, point2.Z));
                             this.polyPoints.Add(point3);
@@ -272,7 +272,7 @@ namespace CADImport
 
         private DPoint GetControlPoint(int Index)
         {
-            return (DPoint) this.controls[Index];
+            return this.controls[Index];
         }
 
         private DPoint GetFitPoint(int Index)
@@ -298,7 +298,7 @@ namespace CADImport
                 {
                     Index--;
                 }
-                point = (DPoint) this.Controls[Index];
+                point = this.Controls[Index];
                 DPoint point2 = point;
                 if (this.closed || ((Index > 0) && (Index < (this.Count - 1))))
                 {
@@ -310,7 +310,7 @@ namespace CADImport
                     {
                         Index--;
                     }
-                    point = (DPoint) this.Controls[Index];
+                    point = this.Controls[Index];
                     point2.X = (point2.X + point.X) / 2.0;
                     point2.Y = (point2.Y + point.Y) / 2.0;
                     point2.Z = (point2.Z + point.Z) / 2.0;
@@ -331,7 +331,7 @@ namespace CADImport
             {
                 if (this.knots.Count != 0)
                 {
-                    step = 1.0f / ((float) this.numberOfParts);
+                    step = 1.0f / this.numberOfParts;
                     if ((this.FitCount < 2) && ((controlCount > 4) && (this.Controls[3].X == this.Controls[4].X)) && (this.Controls[3].Y == this.Controls[4].Y))
                     {
                         step = 0.0099999997764825821;
@@ -361,7 +361,7 @@ namespace CADImport
                     int count = this.controls.Count;
                     for (j = 0; j < count; j++)
                     {
-                        point = (DPoint) this.controls[j];
+                        point = this.controls[j];
                         this.polyPoints.Add(point);
                     }
                     this.DoExtrusions();
@@ -459,7 +459,7 @@ namespace CADImport
         {
             double startTerm = A * Math.Pow((this.T1 - this.T), 3.0);
             double endTerm = ANext * Math.Pow((this.T - this.T0), 3.0);
-            return (((((startTerm + endTerm) / ((double) (6f * this.H))) + ((((A - ANext) * this.H) / 6.0) + ((PNext - P) / ((double) this.H)))) * (this.T - this.T0)) + P) - ((A * CADConst.Sqr(this.H)) / 6.0);
+            return (((((startTerm + endTerm) / ((double) (6f * this.H))) + ((((A - ANext) * this.H) / 6.0) + ((PNext - P) / this.H))) * (this.T - this.T0)) + P) - ((A * CADConst.Sqr(this.H)) / 6.0);
         }
 
         private void SetFits(int Index)
@@ -634,7 +634,7 @@ namespace CADImport
                 }
                 if (this.arrowSize == 0f)
                 {
-                    if (CADConst.DistanceD((DPoint) this.controls[0], ((DPoint) this.controls[1]) * 0.7f) < (this.arrowScale * this.arrowSize))
+                    if (CADConst.DistanceD(this.controls[0], this.controls[1] * 0.7f) < (this.arrowScale * this.arrowSize))
                     {
                         if (((this.insert.Block != null) && (this.insert.Block.Count > 0)))
                         {
@@ -657,10 +657,10 @@ namespace CADImport
                         {
                             CADSolid solid = new CADSolid();
                             AConverter.OnCreate(solid);
-                            solid.point = new DPoint(-1.0, ((double)1 / (double)6), 0.0);
+                            solid.point = new DPoint(-1.0, 1.0 / 6, 0.0);
                             solid.point1 = new DPoint(0.0, 0.0, 0.0);
                             solid.Point2 = solid.point;
-                            solid.Point3 = new DPoint(-1.0, ((double)-1 / (double)6), 0.0);
+                            solid.Point3 = new DPoint(-1.0, -1.0 / 6, 0.0);
                             solid.Pen.Color = this.pen.Pen.Color;
                             solid.Layer = this.layer;
                             this.insert.block = new CADBlock();
@@ -710,11 +710,11 @@ namespace CADImport
             }
             else
             {
-                point = (DPoint) this.controls[0];
-                point2 = (DPoint) this.controls[this.controls.Count - 1];
+                point = this.controls[0];
+                point2 = this.controls[this.controls.Count - 1];
                 this.arrowPoint = point;
                 this.textPoint = point2;
-                point2 = (DPoint) this.controls[1];
+                point2 = this.controls[1];
                 distance =
                     Math.Sqrt(
                         (((Math.Pow((this.arrowPoint.X - point2.X), 2.0) + Math.Pow((this.arrowPoint.Y - point2.Y), 2.0)) +
@@ -733,7 +733,7 @@ namespace CADImport
                     int lastIndex = this.controls.Count - 1;
                     for (i = 1; i <= lastIndex; i++)
                     {
-                        knotValue += (float) Math.Sqrt(CADConst.Sqr(((DPoint) this.controls[i]).X - ((DPoint) this.controls[i - 1]).X) + CADConst.Sqr(((DPoint) this.controls[i]).Y - ((DPoint) this.controls[i - 1]).Y) + CADConst.Sqr(((DPoint) this.controls[i]).Z - ((DPoint) this.controls[i - 1]).Z));
+                        knotValue += (float) Math.Sqrt(CADConst.Sqr(this.controls[i].X - this.controls[i - 1].X) + CADConst.Sqr(this.controls[i].Y - this.controls[i - 1].Y) + CADConst.Sqr(this.controls[i].Z - this.controls[i - 1].Z));
                         this.knots.Add(knotValue);
                     }
                     this.knots.Add(knotValue);

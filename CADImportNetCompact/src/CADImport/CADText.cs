@@ -801,7 +801,7 @@ namespace CADImport
             this.Converter = AConverter;
             if(this.Layer == null)
             {
-                this.Layer = (CADLayer) AConverter.LayerByName("0");
+                this.Layer = AConverter.LayerByName("0");
             }
 
 			this.box = CADConst.BadRect();

@@ -525,8 +525,8 @@ namespace CADImport
 
             for (I = 0; I < SingPts.Count - 1; I++)
             {
-                Pt1 = (DPoint)SingPts[I];
-                Pt2 = (DPoint)SingPts[I + 1];
+                Pt1 = SingPts[I];
+                Pt2 = SingPts[I + 1];
                 if (I == 0 || Pt1.X != Pt2.X || Pt1.Y != Pt2.Y || Pt1.Z != Pt2.Z)
                 {
                     AddLine(Pt1, Pt2, DottedSingPts);

@@ -139,7 +139,7 @@ namespace CADImport
 				RealBottom = 100000;
 				RealTop = -100000;
 				for (i = 0; i < L; i++) {
-					c = ((ushort)WText[2*i+1]);
+					c = WText[2*i+1];
 					if (WText[2*i] == '0' || BigFont == null) {
 						F = Font;
 					} else {
@@ -155,7 +155,7 @@ namespace CADImport
 						continue;
 					}
 					se = (SHXRecord)F.shapes[index];
-					poly = (ArrayList)se.shapePoly;
+					poly = se.shapePoly;
 					if (poly == null) {
 						y_off = 0;
 						s_off = 0;
@@ -208,7 +208,7 @@ namespace CADImport
 						index = Font.FindSymbol('?', (Font.kind == SHXKinds.NormSHX) ? true : false);
 					}
 
-					c = ((ushort)WText[2*i+1]);
+					c = WText[2*i+1];
 					if (WText[2*i] == '0') {
 						F = Font;
 					} else {
@@ -224,7 +224,7 @@ namespace CADImport
 						continue;
 					}
 					se = (SHXRecord)F.shapes[index];
-					poly = (ArrayList)se.shapePolyVert;
+					poly = se.shapePolyVert;
 					if (poly == null) {
 						y_off = 0;
 						s_off = 0;
@@ -328,7 +328,7 @@ namespace CADImport
 				Record = (SHXRecord)shapes[i];
 				Record.bytesPos = (uint)OldPos;
 				if (Record.shapeNumber == 0) {
-					byte[] bs = aReader.ReadBytes((int)Record.defBytes);
+					byte[] bs = aReader.ReadBytes(Record.defBytes);
 					for (int p=0; p < Record.defBytes; p++) Record.shapeBytes += ((char)bs[p]);
 					Record.shapeName = "";
 					for (j = 0; j < Record.shapeBytes.Length; j++) {
@@ -380,7 +380,7 @@ namespace CADImport
 				rec.shapeNumber = no;
 				if (no == 0) {
 					aReader.BaseStream.Seek(offset, SeekOrigin.Begin);
-					byte[] B = aReader.ReadBytes((int)rec.defBytes);
+					byte[] B = aReader.ReadBytes(rec.defBytes);
 					for (int p = 0; p < rec.defBytes; p++) rec.shapeBytes += ((char)B[p]);
 					rec.shapeName = "";
 					for (j = 0; j < rec.shapeBytes.Length; j++) {
@@ -417,7 +417,7 @@ namespace CADImport
 			rec = ((SHXRecord)shapes[0]);
 			rec.shapeNumber = aReader.ReadUInt16();
 			rec.defBytes = aReader.ReadUInt16();
-			byte[] bs = aReader.ReadBytes((int)rec.defBytes);
+			byte[] bs = aReader.ReadBytes(rec.defBytes);
 			for (int p=0; p < rec.defBytes; p++) rec.shapeBytes += ((char)bs[p]);
 			rec.shapeName = "";
 			for (j = 0; j < rec.shapeBytes.Length; j++) {
@@ -547,10 +547,10 @@ namespace CADImport
 					
 					if (kind == SHXKinds.BigSHX && extndBig) {
 						result = ExtSubSymb(N, ref R.xoff, ref R.yoff, ref R.scaleoff, charWidth, charHeight,
-											(bool)Vert, false, localPoly);
+											Vert, false, localPoly);
 					} else {
 					result = SubSymb(N, ref R.xoff, ref R.yoff, ref R.scaleoff,
-										(bool)Vert, false, localPoly);
+										Vert, false, localPoly);
 					}
 					
 					if (!result) SHXFont.SHXFreePoly(localPoly);
@@ -779,7 +779,7 @@ namespace CADImport
 							}
 							if (!Vertic) {
 								Traversable = ProcessSymb(symW, ref CpX, ref CpY, ref Scale,
-												  (bool)Vert, (bool)Backward, Poly);
+												  Vert, Backward, Poly);
 								if (!Traversable) {
 									return Traversable;
 								}
@@ -1023,7 +1023,7 @@ namespace CADImport
 								symW = (ushort)FindSymbol(symW, false);
 								ReadBigSHX(symW);
 								Traversable = ExtSubSymb(symW, ref CpX, ref CpY, ref Scale, byte3, byte4,
-												  (bool)Vert, (bool)Backward, Poly);
+												  Vert, Backward, Poly);
 								if (!Traversable) {
 									return Traversable;
 								}
@@ -1038,7 +1038,7 @@ namespace CADImport
 								}
 								if (!Vertic) {
 									Traversable = ProcessSymb(symW, ref CpX, ref CpY, ref Scale,
-													  (bool)Vert, (bool)Backward, Poly);
+													  Vert, Backward, Poly);
 									if (!Traversable) {
 										return Traversable;
 									}
@@ -1250,7 +1250,7 @@ namespace CADImport
 			BinaryReader br = new BinaryReader(fs);
 			R  = ((SHXRecord)shapes[N]);
 			br.BaseStream.Position = R.bytesPos;
-			byte[] bs = br.ReadBytes((int)R.defBytes);
+			byte[] bs = br.ReadBytes(R.defBytes);
 			for (k=0; k < R.defBytes; k++) R.shapeBytes += ((char)bs[k]);
 			i = 0;
 			R.shapeName = "";
@@ -1280,7 +1280,7 @@ namespace CADImport
 			BinaryReader br = new BinaryReader(fs);
 			R  = ((SHXRecord)shapes[N]);
 			br.BaseStream.Position = R.bytesPos;
-			byte[] bs = br.ReadBytes((int)R.defBytes);
+			byte[] bs = br.ReadBytes(R.defBytes);
 			for (int p=0; p < R.defBytes; p++) R.shapeBytes += ((char)bs[p]);
 			i = 0;
 			R.shapeName = "";
@@ -1306,7 +1306,7 @@ namespace CADImport
 			BinaryReader br = new BinaryReader(fs);
 			R  = ((SHXRecord)shapes[N]);
 			fs.Position = R.bytesPos;
-			byte[] bs = br.ReadBytes((int)R.defBytes);
+			byte[] bs = br.ReadBytes(R.defBytes);
 			for (int k=0; k < R.defBytes; k++) R.shapeBytes += ((char)bs[k]);
 			i = 0;
 			R.shapeName = "";
@@ -1348,7 +1348,7 @@ namespace CADImport
 			int result = -1;
 			if (FixedSize) {
 				if (N < 1 || N > 255) return result;
-				result = fixedTable[(int)N];
+				result = fixedTable[N];
 				if (result == 255) result = -1;
 			} else {
 				L = 0;
@@ -1472,7 +1472,7 @@ namespace CADImport
 					while (i < L) {
 						if (BigFont.BigFontInRange((byte)Text[i])) {
 							if (i < L) {
-								c = ((ushort)(256*((ushort)Text[i])+((ushort)Text[i+1])));
+								c = ((ushort)(256*Text[i]+Text[i+1]));
 								i = i + 2;
 								Big = true;
 								if (!BigFont.GetSymbol(c, X, Y, Vertical, Backward, false,
@@ -1485,7 +1485,7 @@ namespace CADImport
 						}
 						else {
 							if (AllSmall) {
-								if (!Font.GetScaledSymbol((ushort)Text[i], X, Y,
+								if (!Font.GetScaledSymbol(Text[i], X, Y,
 														   BigScale(Font, BigFont),
 														   Vertical, Backward, false, false, Poly,
 														   ref X, ref Y)) {
@@ -1495,7 +1495,7 @@ namespace CADImport
 								}
 							}
 							else {
-								if (!Font.GetSymbol((ushort)Text[i], X, Y, Vertical, Backward, false,
+								if (!Font.GetSymbol(Text[i], X, Y, Vertical, Backward, false,
 												false, Poly, ref X, ref Y))
 								{
 									Font.GetSymbol('?', X, Y, Vertical, Backward, false,
@@ -1507,7 +1507,7 @@ namespace CADImport
 					}
 				} else {
 					for (i = 0; i < Text.Length; i++) {
-						if (!Font.GetSymbol((ushort)Text[i], X, Y, Vertical, Backward, false,
+						if (!Font.GetSymbol(Text[i], X, Y, Vertical, Backward, false,
 											false, Poly, ref X, ref Y)) {
 							Font.GetSymbol('?', X, Y, Vertical, Backward, false, false, Poly,
 											ref X, ref Y);
@@ -1519,8 +1519,8 @@ namespace CADImport
 				if (BigFont != null && !BigFont.extndBig) { // RTF
 					i = 0;
 					while (i < L) {
-						if (BigFont.BigFontWordInRange((ushort)WideText[i])) {
-							c = ((ushort)WideText[i]);
+						if (BigFont.BigFontWordInRange(WideText[i])) {
+							c = WideText[i];
 							i++;
 							Big = true;
 							if (!BigFont.GetSymbol(c, X, Y, Vertical, Backward, false,
@@ -1532,7 +1532,7 @@ namespace CADImport
 						}
 						else {
 							if (AllSmall) {
-								if (!Font.GetScaledSymbol((ushort)WideText[i], X, Y,
+								if (!Font.GetScaledSymbol(WideText[i], X, Y,
 													 BigScale(Font, BigFont),
 													 Vertical, Backward, false, false, Poly,
 													 ref X, ref Y)) {
@@ -1542,7 +1542,7 @@ namespace CADImport
 								}
 							}
 							else {
-								if (!Font.GetSymbol((ushort)WideText[i], X, Y, Vertical, Backward,
+								if (!Font.GetSymbol(WideText[i], X, Y, Vertical, Backward,
 												 false, false, Poly, ref X, ref Y)) {
 									Font.GetSymbol('?', X, Y, Vertical, Backward, false,
 												false, Poly, ref X, ref Y);
@@ -1554,7 +1554,7 @@ namespace CADImport
 				}
 				else {
 					for (i = 0; i < WideText.Length; i++) {
-						if (!Font.GetSymbol((ushort)WideText[i], X, Y, Vertical, Backward, false,
+						if (!Font.GetSymbol(WideText[i], X, Y, Vertical, Backward, false,
 											false, Poly, ref X, ref Y))
 						{
 							Font.GetSymbol('?', X, Y, Vertical, Backward, false,
@@ -1762,7 +1762,7 @@ namespace CADImport
 					while (i < L) {
 						if (BigFont.BigFontInRange((byte)Text[i])) {
 							if (i < L) {
-								symb = (256*((ushort)Text[i])+((ushort)Text[i+1]));
+								symb = (256*Text[i]+Text[i+1]);
 								SS += "1" + ((char)symb);
 								i = i + 2;
 							}
@@ -1783,7 +1783,7 @@ namespace CADImport
 				if (BigFont != null && !BigFont.extndBig) { // RTF
 					i = 0;
 					while (i < L) {
-						if (BigFont.BigFontWordInRange((ushort)WideText[i])) {
+						if (BigFont.BigFontWordInRange(WideText[i])) {
 							SS += "1" + WideText[i];
 							i++;
 						} else {
@@ -1817,7 +1817,7 @@ namespace CADImport
 				L = WideText.Length;
 				if (!BigFont.extndBig) {
 					for (i = 0; i < L; i++) {
-						if (BigFont.BigFontWordInRange((ushort)WideText[i])) return true;
+						if (BigFont.BigFontWordInRange(WideText[i])) return true;
 					}
 				}
 			}

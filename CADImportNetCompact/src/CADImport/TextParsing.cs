@@ -555,7 +555,7 @@ namespace CADImport
             vDone = false;
             vIsChangeLevel = false;
             vLengthS = S.Length;
-            for (; I < vLengthS && ((int)textObj.textParse.textPos == 0 && !vDone); I++)
+            for (; I < vLengthS && (textObj.textParse.textPos == 0 && !vDone); I++)
             {
                 switch (S[I])
                 {

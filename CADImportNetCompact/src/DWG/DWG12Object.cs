@@ -129,7 +129,7 @@ namespace DWG
 			byte c;
 			StringBuilder str = new StringBuilder();
 
-			str.Length = (int)Reader.ReadUShort(Reader.fStream);
+			str.Length = Reader.ReadUShort(Reader.fStream);
 			for (int i = 0; i < str.Length; i++)
 			{
 				c = (byte)Reader.fStream.ReadByte();

@@ -25,7 +25,7 @@ namespace DWG
 			Main.AddEntity(GetSection(CADImport.ConvSection.Blocks));
 			Main.AddEntity(GetSection(CADImport.ConvSection.Entities));
 			for (CADImport.ConvSection sc = CADImport.ConvSection.Tables; sc != CADImport.ConvSection.BlockRecords; sc++)
-				((CADImport.CADTable)GetSection(sc)).name = sections[(int)sc];
+				GetSection(sc).name = sections[(int)sc];
 			}
 
 		private CADImport.CADEntity NewEntity(CADImport.CADEntity aOwner, Type cadEntityClass)

@@ -40,7 +40,7 @@ namespace DWG
 			{
 			CADImport.CADEntity ent = new CADImport.CADEntity();
 			if (owner != 0)
-				ent = reader.ObjByHandle(owner, null) as CADImport.CADEntity;
+				ent = reader.ObjByHandle(owner, null);
 			else
 				{
 				if (mode == 1)

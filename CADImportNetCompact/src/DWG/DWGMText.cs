@@ -77,7 +77,7 @@ namespace DWG
         private string ReplaceAnsi(string s, byte code, string insert)
         {
             char c = (char)code;
-            string sample = new string((char)c, 1);
+            string sample = new string(c, 1);
             return s.Replace(sample, insert);
         }
     }

@@ -201,14 +201,14 @@ namespace DXF
 			{
 			case 90: vp.Flags = reader.IntValue;break;
 			case 340: vp.ClippingBoundaryHandle = reader.LongValue;break;
-			case 341: vp.FrozenLayers.Add((object)reader.LongValue);break;
+			case 341: vp.FrozenLayers.Add(reader.LongValue);break;
 			case 1001: vp.xDataAppName = reader.Value;break;
 			}
 			if (vp.xDataAppName == CADConst.sACADXDataAppName)
 			{
 				switch (reader.Code)
 				{
-				case 1003: vp.FrozenLayers.Add((Object)(reader.conv.LayerByName(reader.Value)).Handle);break;
+				case 1003: vp.FrozenLayers.Add((reader.conv.LayerByName(reader.Value)).Handle);break;
 				case 1040: NextReal(reader);break;
 				case 1010:
 				case 1020:
