@@ -649,8 +649,7 @@ namespace CADImport
 				for (int i = 0; i < CADImage.limit; i++)
 					if (tp == this.arrType[i])
 					{
-						int hgi = i;
-						switch (hgi)
+						switch (i)
 						{
 							case 0:
 								Entity.DrawEvent += new EventHandler(DrawLine);

@@ -216,14 +216,13 @@ namespace CADImport
                 flag = false;
                 if (this.block != null)
                 {
-                    CADEntity entity2;
-                    int num3 = this.block.Count;
-                    for (int j = 0; j < num3; j++)
+                    CADEntity entity;
+                    for (int j = 0; j < this.block.Count; j++)
                     {
-                        entity2 = this.block.Entities[j];
-                        if (((entity2 is CADAttdef) && (((CADAttrib)this.attribs[i]).Tag == ((CADAttdef)entity2).Tag)) && ((flag = true) && ((((CADAttdef)entity2).Flags & 2) == 0)))
+                        entity = this.block.Entities[j];
+                        if (((entity is CADAttdef) && (((CADAttrib)this.attribs[i]).Tag == ((CADAttdef)entity).Tag)) && ((flag = true) && ((((CADAttdef)entity).Flags & 2) == 0)))
                         {
-                            ((CADAttdef)entity2).HasChanging = true;
+                            ((CADAttdef)entity).HasChanging = true;
                         }
                         if (flag)
                         {

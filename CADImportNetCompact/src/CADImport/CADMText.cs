@@ -131,18 +131,18 @@ namespace CADImport
 
         internal void AdjustChildren()
         {
-            int num = 0;
-            double num2 = 0.0;
+            int rowStart = 0;
+            double lengthString = 0.0;
             CADText entity = new CADText();
             float x = 0f;
             int count = this.block.Count;
             for (int i = 0; i < count; i++)
             {
                 entity = (CADText)this.block.entities[i];
-                this.Row(num, i, ref x, ref num2, entity);
-                num = i;
+                this.Row(rowStart, i, ref x, ref lengthString, entity);
+                rowStart = i;
             }
-            this.Row(this.block.entities.Count - 1, this.block.entities.Count, ref x, ref num2, entity);
+            this.Row(this.block.entities.Count - 1, this.block.entities.Count, ref x, ref lengthString, entity);
         }
 
         private double CalculateLengthString(int AStart)

@@ -336,7 +336,7 @@ namespace CADImport
 			}
 		}
 
-		private void CreateLineByimImport(DPoint Pt1, DPoint Pt2)
+		private void CreateLineByImport(DPoint Pt1, DPoint Pt2)
 		{
 			CADLine line = new CADLine();
 
@@ -545,7 +545,7 @@ namespace CADImport
 									{
 										if (converter.ImportMode == ImportMode.Import)
 										{
-											CreateLineByimImport(PP1, PP2);
+											CreateLineByImport(PP1, PP2);
 										}
 										ApplyExtrusion(ref PP1);
 										AddPointToPolyPoints(PP1);
@@ -697,7 +697,7 @@ namespace CADImport
 
 			CADVertex v0, v1;
 			double  Dx, Dy, len, width0, delta, cosA, sinA, width1;
-			bool acrrForDelete = false;
+			bool sameWidth = false;
 			int First = 0;
 			int CircleSteps = 0;
 
@@ -713,7 +713,7 @@ namespace CADImport
 			{
 				if (entities.Count>0 && ((CADVertex)Vertexes[0]).StartWidth > 0)
 				{
-					acrrForDelete = true;
+					sameWidth = true;
 					width1 = ((CADVertex)Vertexes[0]).StartWidth;
 					
 					v0 = null;
@@ -722,22 +722,22 @@ namespace CADImport
 						for(int i=0;i<upToCount;i++)
 						{
 							v0 = (CADVertex)Vertexes[i];
-							acrrForDelete = (acrrForDelete && (v0.StartWidth == v0.EndWidth)
+							sameWidth = (sameWidth && (v0.StartWidth == v0.EndWidth)
 								&& (v0.StartWidth == width1));
 							width1 = v0.StartWidth;
-							if (!acrrForDelete) 
+							if (!sameWidth) 
 							{
 								break;
 							}
 						}
 					}
-					if (acrrForDelete)
+					if (sameWidth)
 					{
 						globalW = v0.StartWidth;
 						return;
 					}
 				}
-				else if (acrrForDelete && globalW == 0)
+				else if (sameWidth && globalW == 0)
 				{
 					globalW = startW;
 				}

@@ -664,7 +664,7 @@ namespace CADImport
             }
         }
 
-        private void MakeDefaultCADTest()
+        private void MakeDefaultCADText()
         {
             vText.SetStyle(mText.Style);
             vText.scale = mText.Style.WidthFactor;
@@ -841,7 +841,7 @@ namespace CADImport
                 vText.bold = vB;
                 vText.italic = vI;
                 vText.insideMText = true;
-                MakeDefaultCADTest();
+                MakeDefaultCADText();
                 vCountLevel = vLevelText.Count;
                 TextParsing tp = new TextParsing(vText);
                 vCarryCount = tp.Parse(S, ref vIndex, vLevelText, mText.block);

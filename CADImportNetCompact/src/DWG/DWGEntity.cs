@@ -202,13 +202,13 @@ namespace DWG
 									211, // LineWeight.W211,
 									};
 
-			int num = reader.ReadRC(reader.Pointer);
+			int index = reader.ReadRC(reader.Pointer);
 
 			// Indexes beyond the table give a zero line weight.
-			if (num > 0x17)
+			if (index > 0x17)
 				return 0;
 			else
-				return weights[num];
+				return weights[index];
 			}
 		}
 	}

@@ -28,9 +28,9 @@ namespace DWG
 
         internal override void ReadData(DWGReader reader)
         {
-            int isDum = 0;
+            int flags = 0;
 
-            name = reader.ReadObjectName(reader.Pointer, ref isDum, Version).ToUpper();
+            name = reader.ReadObjectName(reader.Pointer, ref flags, Version).ToUpper();
             if (name != CADConst.sActiveVPort)
                 return;
             reader.Read2D(reader.Pointer); // Status flags

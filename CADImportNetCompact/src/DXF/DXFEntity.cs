@@ -32,9 +32,9 @@ namespace DXF
 
   // new entity value
   internal void Coord(DXFReader reader){
-   int num = reader.Code / 10 - 1;
-   int xyz = reader.Code % 10;
-   points[xyz][num] = reader.DoubleValue;
+   int axis = reader.Code / 10 - 1;
+   int index = reader.Code % 10;
+   points[index][axis] = reader.DoubleValue;
   }
 
   //current stream position is THE entity section

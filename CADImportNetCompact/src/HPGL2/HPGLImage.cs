@@ -12,7 +12,7 @@ namespace HPGL2 {
 
 		public HPGLImage() : base() {
 			nullPen      = new Pen(CADConst.clNone);
-			page         = new DPoint(8128, 10160, 0);
+			page         = new DPoint(HPGLconst.defPageWidth, HPGLconst.defPageHeight, 0);
 			cBFormat     = HPGLReader.cf_HPGL;
 			mmWidth      = 21000;
 			mmHeight     = 29200;
@@ -27,12 +27,12 @@ namespace HPGL2 {
 
 		private void SetSizes() {
 			if(usePSInstr) {
-				if(page.X == 0 || page.X == 8128) {
+				if(page.X == 0 || page.X == HPGLconst.defPageWidth) {
 					mmWidth = (int)Math.Round(GetWidth()*100/40.0);	//100 - 1mm / 25.4*4 - 4 dpmm
 				} else {
 					mmWidth = (int)Math.Abs(Math.Round(page.X*25.4*100));
 				}
-				if(page.Y == 0 || page.Y == 10160) {
+				if(page.Y == 0 || page.Y == HPGLconst.defPageHeight) {
 					mmHeight = (int)Math.Round(GetHeight()*100/40.0);	//100 - 1mm / 25.4*4 - 4 dpmm
 				} else {
 					mmHeight = (int)Math.Abs(Math.Round(page.Y*25.4*100));
