@@ -205,8 +205,8 @@ namespace CADImport
         }
         internal static bool bUseTTFFonts = false;
         #endregion
-        private static Bitmap b1 = new Bitmap(1, 1);
-        internal static Graphics Graph {get {return Graphics.FromImage(b1); }
+        private static Bitmap graphBitmap = new Bitmap(1, 1);
+        internal static Graphics Graph {get {return Graphics.FromImage(graphBitmap); }
         }
         internal static float Dpi = Graph.DpiY / 96;
         internal static int Last(ArrayList aVal)

@@ -60,7 +60,7 @@ namespace CADImport
 		private double        vStepCount;
 		private double        Sn;
 		private double        Cs;
-		private bool          detGl;
+		private bool          bordersSwapped;
 
 		public CADHatch()
 		{
@@ -175,7 +175,7 @@ namespace CADImport
 			if (cond)
 			{
 				CADConst.SwapDouble(ref vLeftXBorder, ref vRightXBorder);
-				detGl = !detGl;
+				bordersSwapped = !bordersSwapped;
 			}
 
 			vNewBaseP = ABaseP;
@@ -238,7 +238,7 @@ namespace CADImport
 			while (true)
 			{
 				SetGlobDiag(top, bottom);
-				if (!detGl)
+				if (!bordersSwapped)
 				{
 					if (sign * (vRightXBorder - vGlobP2.X) <= 0.0)
 					{
@@ -263,7 +263,7 @@ namespace CADImport
 			while (true)
 			{
 				SetGlobDiag(top, bottom);
-				if (!detGl)
+				if (!bordersSwapped)
 				{
 					if (sign * (vGlobP1.X - vLeftXBorder) <= 0.0)
 					{
@@ -286,7 +286,7 @@ namespace CADImport
 		public void GetGlobP(ref DPoint ABaseP, ref DPoint APttOffset, 
 			double AAng, sgLines ALine)
 		{
-			detGl = false;
+			bordersSwapped = false;
 			if (box.top == box.bottom || box.left == box.right)
 			{
 				return;
@@ -444,8 +444,7 @@ namespace CADImport
 									sgLines tmpLines = ((HatchPatternData) hatchPatternData[patternIndex]).lines;
 									for (int m = 0; m < tmpLines.ticks.Count; m++)
 									{
-										float TMP = Convert.ToSingle(tmpLines.ticks[m]);
-										tmpList.Add(TMP);
+										tmpList.Add(Convert.ToSingle(tmpLines.ticks[m]));
 									}
 									tmpLines.ticks.Clear();
 									for (int m = tmpList.Count - 1; m >= 0; m--)

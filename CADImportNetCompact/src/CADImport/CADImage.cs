@@ -66,7 +66,7 @@ namespace CADImport
 		private double rotate;
 		private DRect iRect;
 		private int index;
-		private EventHandler ac;
+		private EventHandler onProgressEvent;
 		internal DRect clientRect;
 		private Region viewPortRegion;
 		private Region viewPortSave;
@@ -128,9 +128,9 @@ namespace CADImport
 		private event EventHandler ProgressEvent
 		{
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			add { ac += value; }
+			add { onProgressEvent += value; }
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { ac -= value; }
+			remove { onProgressEvent -= value; }
 		}
 
 		//-------------------------------------------------------------------------------------
@@ -511,8 +511,8 @@ namespace CADImport
 		//------------------------------------------------------------------------------------
 		internal virtual void OnProgress(object Sender)
 		{
-			if (ac != null)
-				ac(Sender);
+			if (onProgressEvent != null)
+				onProgressEvent(Sender);
 		}
 		/// <summary>
 		/// Determines if matrix transform consists of non-zero rotations
@@ -618,7 +618,7 @@ namespace CADImport
 		}
 		private void EndRead(object Sender)
 		{
-			if (ac == null)
+			if (onProgressEvent == null)
 				return;
 			DoProgress(ProgressStage.Ending);
 		}
@@ -628,7 +628,7 @@ namespace CADImport
 		}
 		private void DoProgress(ProgressStage Stage)
 		{
-			if (ac == null)
+			if (onProgressEvent == null)
 			{
 			}
 		}

@@ -61,8 +61,7 @@ namespace CADImport
 
         internal void AddKnot(double X)
         {
-            float item = Convert.ToSingle(X);
-            this.knots.Add(item);
+            this.knots.Add(Convert.ToSingle(X));
         }
 
         internal void BuildSplineByAngles()
