@@ -185,13 +185,13 @@ namespace CADImport
 
 		internal override void Assign(CAD2DCurve aVal)
 		{
-			CAD2DArc TAIC;
-			TAIC = (CAD2DArc)aVal;
-			centerPoint = TAIC.CenterPoint;
-			flag = TAIC.flag;
-			endParam = TAIC.endParam;
-			radius = TAIC.radius;
-			startParam = TAIC.startParam;
+			CAD2DArc arc;
+			arc = (CAD2DArc)aVal;
+			centerPoint = arc.CenterPoint;
+			flag = arc.flag;
+			endParam = arc.endParam;
+			radius = arc.radius;
+			startParam = arc.startParam;
 		}
 
 		internal override void ClearPoints()

@@ -56,10 +56,10 @@ namespace CADImport
 
 		internal override void Assign(CAD2DCurve aVal)
 		{
-			CAD2DLine TAIC;
-			TAIC = (CAD2DLine)aVal;
-			endPoint = TAIC.endPoint;
-			startPoint = TAIC.startPoint;
+			CAD2DLine line;
+			line = (CAD2DLine)aVal;
+			endPoint = line.endPoint;
+			startPoint = line.startPoint;
 		}
 	}
 }

@@ -131,19 +131,19 @@ namespace CADImport
 		{
 			int i;
 			CAD2DPoint C;
-			CAD2DPolyline PLC;
-			PLC = (CAD2DPolyline)aVal;
-			props = PLC.props;
-			vertexes.Capacity = PLC.vertexes.Count;
-			if (PLC.bulges != null) 
+			CAD2DPolyline polyline;
+			polyline = (CAD2DPolyline)aVal;
+			props = polyline.props;
+			vertexes.Capacity = polyline.vertexes.Count;
+			if (polyline.bulges != null) 
 			{
 				bulges = new ArrayList();
-				bulges.Capacity = PLC.bulges.Count;
-				bulges.AddRange(PLC.bulges);
+				bulges.Capacity = polyline.bulges.Count;
+				bulges.AddRange(polyline.bulges);
 			}
-			for (i = 0; i <= PLC.vertexes.Count - 1; i++) 
+			for (i = 0; i <= polyline.vertexes.Count - 1; i++) 
 			{
-				C = (CAD2DPoint)PLC.vertexes[i];
+				C = (CAD2DPoint)polyline.vertexes[i];
 				vertexes.Add(C);
 			}
 		}

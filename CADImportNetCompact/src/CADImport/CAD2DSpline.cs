@@ -84,22 +84,22 @@ namespace CADImport
 		internal override void Assign(CAD2DCurve aVal)
 		{
 			int Loop;
-			CAD2DSpline IES;
+			CAD2DSpline spline;
 
 			CAD2DPoint V;
 
-			IES = (CAD2DSpline)aVal;
-			controls.Capacity = IES.controls.Count;
-			for (Loop = 0; Loop <= IES.controls.Count - 1; Loop++) 
+			spline = (CAD2DSpline)aVal;
+			controls.Capacity = spline.controls.Count;
+			for (Loop = 0; Loop <= spline.controls.Count - 1; Loop++) 
 			{
 				V = new CAD2DPoint();
-				V = (CAD2DPoint)IES.controls[Loop];
+				V = (CAD2DPoint)spline.controls[Loop];
 				controls.Add(V);
 			}
-			knots.Capacity = IES.knots.Count;
-			for (Loop = 0; Loop <= IES.knots.Count - 1; Loop++) 
+			knots.Capacity = spline.knots.Count;
+			for (Loop = 0; Loop <= spline.knots.Count - 1; Loop++) 
 			{
-				knots.Add(IES.knots[Loop]);
+				knots.Add(spline.knots[Loop]);
 			}
 		}
 

@@ -2445,7 +2445,7 @@ namespace CADImport
 		}
 		private void DrawHatch(object sender)
 		{
-			ArrayList san;
+			ArrayList boundary;
 			Region vMainRGN;
 			CADHatch vActiveHatch;
 			if (sender is CADHatch)
@@ -2461,8 +2461,8 @@ namespace CADImport
 			for (int j = 0; j < vEnt.Boundaries.Count; j++)
 			{
 				poly.Clear();
-				san = (ArrayList)vEnt.Boundaries[j];
-				Load2DPointToPoly(san);
+				boundary = (ArrayList)vEnt.Boundaries[j];
+				Load2DPointToPoly(boundary);
 			}
 			if (vActiveHatch == null)
 			{
@@ -2586,7 +2586,7 @@ namespace CADImport
 		{
 			if (ent == null)
 				return null;
-			System.Drawing.Rectangle iGr;
+			System.Drawing.Rectangle boxRect;
 			Point p1;
 			Point p2;
 			p1 = this.GetPoint(ent.Box.TopLeft);
@@ -2597,9 +2597,9 @@ namespace CADImport
 				return new System.Drawing.Region(rect);
 			}
 			else
-				iGr = new System.Drawing.Rectangle(p1.X - 10, p1.Y - 10, p2.X - p1.X + 15, p2.Y - p1.Y + 15);
+				boxRect = new System.Drawing.Rectangle(p1.X - 10, p1.Y - 10, p2.X - p1.X + 15, p2.Y - p1.Y + 15);
 
-			return new System.Drawing.Region(iGr);
+			return new System.Drawing.Region(boxRect);
 		}
 
 		internal static void UndoSelect()

@@ -774,7 +774,7 @@ namespace CADImport
 							else
 							{
 								DPoint dVal, PCenter, PPoint;
-								double DDD;
+								double angle;
 								PCenter = PointCenter(v0.Point,v1.Point, v0.Bulge);
 								width0 = width0 / 2;
 								width1 = width1 / 2;
@@ -791,9 +791,9 @@ namespace CADImport
 										width1 = halfStartWidth + (j - k) * delta;
 										width0 = halfStartWidth + (j + 1 - k) * delta;
 										PPoint = PolyPoints[j];
-										DDD = Angle(PPoint, PCenter);
-										sinA = Math.Sin(DDD);
-										cosA = Math.Cos(DDD);
+										angle = Angle(PPoint, PCenter);
+										sinA = Math.Sin(angle);
+										cosA = Math.Cos(angle);
 
 										dVal = new DPoint();
 										dVal.X = width1 * cosA;
@@ -801,9 +801,9 @@ namespace CADImport
 										AddPoint(PPoint, dVal, 1);
 										AddPoint(PPoint, dVal, -1);
 										PPoint = PolyPoints[j + 1];
-										DDD = Angle(PPoint, PCenter);
-										sinA = Math.Sin(DDD);
-										cosA = Math.Cos(DDD);
+										angle = Angle(PPoint, PCenter);
+										sinA = Math.Sin(angle);
+										cosA = Math.Cos(angle);
 										dVal.X = width0 * cosA;
 										dVal.Y = width0 * sinA;
 										AddPoint(PPoint, dVal, -1);

@@ -8,13 +8,13 @@ namespace CADImport
 
 		public int Compare(object Item1, object Item2)
 			{
-			SHXRecord fbm1, fbm2;
-			fbm1 = (SHXRecord)Item1;
-			fbm2 = (SHXRecord)Item2;
-			if (fbm1.shapeNumber > fbm2.shapeNumber)
+			SHXRecord record1, record2;
+			record1 = (SHXRecord)Item1;
+			record2 = (SHXRecord)Item2;
+			if (record1.shapeNumber > record2.shapeNumber)
 				return 1;
 			else
-				if (fbm1.shapeNumber == fbm2.shapeNumber)
+				if (record1.shapeNumber == record2.shapeNumber)
 					return 0;
 				else
 					return -1;
