@@ -772,14 +772,14 @@ namespace CADImport
 			if (viewPortRegion != null)
 				viewPortRegion.Dispose();
 		}
-		private void DrawPolyLines(ArrayList a1)
+		private void DrawPolyLines(ArrayList coords)
 		{
-			Point[] pt = new Point[a1.Count / 2];
-			for (int k = 0, i = 0; k < a1.Count; k += 2)
+			Point[] pt = new Point[coords.Count / 2];
+			for (int k = 0, i = 0; k < coords.Count; k += 2)
 			{
-				if (k + 1 >= a1.Count)
+				if (k + 1 >= coords.Count)
 					return;
-				pt[i] = new Point(Convert.ToInt32(a1[k]), Convert.ToInt32(a1[k + 1]));
+				pt[i] = new Point(Convert.ToInt32(coords[k]), Convert.ToInt32(coords[k + 1]));
 				i++;
 			}
 			if (IsDrawOnBitMap)
@@ -1187,27 +1187,27 @@ namespace CADImport
 				gr.DrawLine(pen, p1.X, p1.Y, p2.X, p2.Y);
 			}
 		}
-		private void DrawPoly(ArrayList a1)
+		private void DrawPoly(ArrayList points)
 		{
-			Point[] pts = (Point[])a1.ToArray(typeof(Point));
+			Point[] pts = (Point[])points.ToArray(typeof(Point));
 			if (IsDrawOnBitMap)
 				ObjectsSelection.CurrentSelection.selectionMatrix.Graph.DrawLines(ObjectsSelection.CurrentSelection.selectionMatrix.Pen, pts);
 			gr.DrawLines(pen, pts);
 		}
-		private void DrawPoly(Point[] a1, int aCn)
+		private void DrawPoly(Point[] points, int count)
 		{
-			Point[] pts = new Point[aCn];
-			for (int i = 0; i < aCn; i++)
-				pts[i] = a1[i];
+			Point[] pts = new Point[count];
+			for (int i = 0; i < count; i++)
+				pts[i] = points[i];
 			if (IsDrawOnBitMap)
 				ObjectsSelection.CurrentSelection.selectionMatrix.Graph.DrawLines(ObjectsSelection.CurrentSelection.selectionMatrix.Pen, pts);
 			gr.DrawLines(pen, pts);
 		}
-		private void DrawPoly(ArrayList a1, int aCn)
+		private void DrawPoly(ArrayList points, int count)
 		{
-			Point[] pts = new Point[aCn];
-			for (int i = 0; i < aCn; i++)
-				pts[i] = (Point)a1[i];
+			Point[] pts = new Point[count];
+			for (int i = 0; i < count; i++)
+				pts[i] = (Point)points[i];
 			if (IsDrawOnBitMap)
 				ObjectsSelection.CurrentSelection.selectionMatrix.Graph.DrawLines(ObjectsSelection.CurrentSelection.selectionMatrix.Pen, pts);
 			gr.DrawLines(pen, pts);
@@ -1317,21 +1317,21 @@ namespace CADImport
 				counts.Add(4);
 			FillPolyPolyline(poly, counts, counts.Count);
 		}
-		private void FillPolyPolyline(ArrayList a1, ArrayList a2, int cn)
+		private void FillPolyPolyline(ArrayList coords, ArrayList pointCounts, int polyCount)
 		{
 			Point[] pts;
 			int k;
 			int pos = 0;
-			for (int i = 0; i < cn; i++)
+			for (int i = 0; i < polyCount; i++)
 			{
-				if (pos >= a1.Count)
+				if (pos >= coords.Count)
 					return;
-				pts = new Point[(int)a2[i]];
+				pts = new Point[(int)pointCounts[i]];
 				k = 0;
-				for (int j = 0; j < (int)a2[i] * 2; j += 2)
+				for (int j = 0; j < (int)pointCounts[i] * 2; j += 2)
 				{
-					pts[k].X = Convert.ToInt32(a1[pos]);
-					pts[k].Y = Convert.ToInt32(a1[pos + 1]);
+					pts[k].X = Convert.ToInt32(coords[pos]);
+					pts[k].Y = Convert.ToInt32(coords[pos + 1]);
 					k++;
 					pos += 2;
 				}
@@ -1599,14 +1599,14 @@ namespace CADImport
 			draw.matrix.data[3, 0] = draw.matrix.data[3, 0] + dX;
 			draw.matrix.data[3, 1] = draw.matrix.data[3, 1] + dY;
 			converter.AutoInsert = false;
-			EventHandler handler = new EventHandler(EnterInsert);
-			EventHandler handler1 = new EventHandler(EnterViewport);
-			converter.OnInsertEvent += handler;
-			converter.OnViewPortEvent += handler1;
+			EventHandler insertHandler = new EventHandler(EnterInsert);
+			EventHandler viewportHandler = new EventHandler(EnterViewport);
+			converter.OnInsertEvent += insertHandler;
+			converter.OnViewPortEvent += viewportHandler;
 			converter.Params = draw;
 			currentLayout.Iterate(converter, new CADEntityProc(DrawEntity));
-			converter.OnInsertEvent -= handler;
-			converter.OnViewPortEvent -= handler1;
+			converter.OnInsertEvent -= insertHandler;
+			converter.OnViewPortEvent -= viewportHandler;
 			Point pt = GetPoint(center);
 			if (aVal != "")
 			{
