@@ -208,7 +208,7 @@ namespace DXF
 			{
 				switch (reader.Code)
 				{
-				case 1003: vp.FrozenLayers.Add((reader.conv.LayerByName(reader.Value)).Handle);break;
+				case 1003: vp.FrozenLayers.Add(reader.conv.LayerByName(reader.Value).Handle);break;
 				case 1040: NextReal(reader);break;
 				case 1010:
 				case 1020:
